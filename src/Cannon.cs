@@ -1,6 +1,4 @@
-using BayatGames.SaveGameFree;
 using DWTD4;
-using SpriteGlow;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DWTD4;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 public class ChainSpawner : MonoBehaviour {
 	public ChainLink linkPrefab;

@@ -1,4 +1,3 @@
-using BayatGames.SaveGameFree;
 using DWTD4;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,3 @@
-using BayatGames.SaveGameFree;
-using Coffee.UIExtensions;
 using DWTD4;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using DWTD4;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public class PNL_Jackpot : MonoBehaviour

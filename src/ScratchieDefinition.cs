@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DWTD4;
-using SonatLib;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using DWTD4.Ai;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 
@@ -387,7 +385,7 @@ namespace DWTD4 {
 		/// finishes the level and hands over to the end-of-round screen. _progress with _eor
 		/// advances after that screen.
 		/// </summary>
-		public void SegmentTransition(bool _progress, bool _skipTransition = false, bool _eor = false) {
+		public void SegmentTransition(bool _progress = false, bool _skipTransition = false, bool _eor = false) {
 			CurrentLevelSegment?.StopAllCoroutines();
 			ViewportBars.Inst.gameObject.SetActive(true);
 

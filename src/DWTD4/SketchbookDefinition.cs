@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace DWTD4 {
+	[System.Serializable]
+	public class SketchbookDefinition {
+		public string sketchbookName;
+		public int starsRequired;
+		public List<LevelSegment> levelSegments = new List<LevelSegment>();
+
+		public bool Unlocked { get; set; }
+		public int StarsEarned { get; set; }
+	}
+}

@@ -1,0 +1,4 @@
+public interface IProbabilityItem
+{
+    float Probability { get; }
+}
