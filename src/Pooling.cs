@@ -11,7 +11,7 @@ public static class Pooling
         GrowPool
     }
 
-    static readonly Dictionary<GameObject, List<PooledObject>> pools = new Dictionary<GameObject, List<PooledObject>>();
+    static Dictionary<GameObject, List<PooledObject>> pools = new Dictionary<GameObject, List<PooledObject>>();
 
     public static PooledObject Spawn(GameObject prefab, Transform parent = null, Vector3? position = null, Quaternion? rotation = null, Vector3? scale = null, OverflowAction overflow = OverflowAction.GrowPool)
     {

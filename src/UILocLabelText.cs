@@ -34,6 +34,6 @@ public class UILocLabelText : MonoBehaviour
         string format = Application.systemLanguage == SystemLanguage.ChineseSimplified ? stat.sIMPLIFIED_CHINESE
             : Application.systemLanguage == SystemLanguage.ChineseTraditional ? stat.tRADITIONAL_CHINESE
             : stat.eNGLISH;
-        GetComponent<Text>().text = string.Format(format, substituteStrings);
+        GetComponent<Text>().text = substituteStrings.Length > 0 ? string.Format(format, substituteStrings) : format;
     }
 }

@@ -9,8 +9,8 @@ public abstract class UiHookup<TField, TUi, TValue> : MonoBehaviour where TUi : 
 {
     public TField field;
 
-    static readonly Dictionary<TField, List<UiHookup<TField, TUi, TValue>>> elements = new Dictionary<TField, List<UiHookup<TField, TUi, TValue>>>();
-    static readonly Dictionary<TField, TValue> values = new Dictionary<TField, TValue>();
+    static Dictionary<TField, List<UiHookup<TField, TUi, TValue>>> elements = new Dictionary<TField, List<UiHookup<TField, TUi, TValue>>>();
+    static Dictionary<TField, TValue> values = new Dictionary<TField, TValue>();
 
     protected abstract void Apply(TUi ui, TValue value);
 

@@ -11,7 +11,7 @@ namespace ElvoTro
     {
         public enum BANNER_SIZE { BANNER_SIZE_320_50, BANNER_SIZE_728_90 }
 
-        static readonly HashSet<string> loadedInterstitials = new HashSet<string>();
+        static HashSet<string> loadedInterstitials = new HashSet<string>();
         static bool approveNextPayment;
         public static string AppInfo { get; private set; }
 

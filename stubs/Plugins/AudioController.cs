@@ -6,10 +6,10 @@ using System.Linq;
 public static class AudioController
 {
     /// <summary>Scene: the category of each audio id.</summary>
-    public static readonly Dictionary<string, string> Categories = new Dictionary<string, string>();
-    public static readonly Dictionary<string, float> CategoryVolumes = new Dictionary<string, float>();
-    public static readonly HashSet<string> Playing = new HashSet<string>();
-    public static readonly List<string> History = new List<string>();
+    public static Dictionary<string, string> Categories = new Dictionary<string, string>();
+    public static Dictionary<string, float> CategoryVolumes = new Dictionary<string, float>();
+    public static HashSet<string> Playing = new HashSet<string>();
+    public static List<string> History = new List<string>();
     public static bool Paused { get; private set; }
 
     public static void Play(string audioId)

@@ -33,12 +33,15 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Camera.main = null;
+            Gizmos.Drawn.Clear();
+            Screen.width = 1920;
+            Screen.height = 1080;
         }
 
         /// <summary>A prefab asset: a hierarchy outside the scene whose scripts never run.</summary>
-        public static GameObject Prefab(string name)
+        public static GameObject Prefab(string name, params Type[] components)
         {
-            var g = new GameObject(name);
+            var g = new GameObject(name, components);
             g.asset = true;
             return g;
         }

@@ -105,7 +105,6 @@ namespace UnityEngine
         {
             string line = kind + message;
             Host.Log.Add(line);
-            Console.Error.WriteLine(line);
         }
         public static void Log(object message) => Write("", message);
         public static void LogWarning(object message) => Write("Warning: ", message);

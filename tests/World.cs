@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Example;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// A fresh start of the game for each test, as a new player process: the scene is dropped, the
+    /// game's static state set back, and PlayerPrefs kept in a file of the test's own.
+    /// </summary>
+    public static class World
+    {
+        public static Driver Start(string prefsPath = null, int seed = 1)
+        {
+            Host.Reset();
+            foreach (var assembly in new[] { typeof(DWTD4.Game).Assembly, typeof(AudioController).Assembly })
+                foreach (var type in assembly.GetTypes().SelectMany(t => new[] { t, t.BaseType }).Where(t => t != null && !t.ContainsGenericParameters).Distinct())
+                    ResetStatics(type);
+            PlayerPrefs.Path = prefsPath ?? NewPrefsPath();
+            UnityEngine.Random.InitState(seed);
+            return new Driver();
+        }
+
+        public static string NewPrefsPath() => Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".json");
+
+        static System.Collections.Generic.Dictionary<FieldInfo, object> initialValues;
+
+        /// <summary>
+        /// Value fields go back to their values before the first game ran, collections to new empty ones,
+        /// references to null.
+        /// </summary>
+        static void ResetStatics(Type type)
+        {
+            if (type.Assembly != typeof(DWTD4.Game).Assembly && type.Assembly != typeof(AudioController).Assembly) return;
+            initialValues ??= new System.Collections.Generic.Dictionary<FieldInfo, object>();
+            foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsLiteral || f.IsInitOnly) continue;
+                object value = f.GetValue(null);
+                if (!initialValues.ContainsKey(f)) initialValues[f] = f.FieldType.IsValueType ? value : null;
+                if (f.FieldType.IsValueType) f.SetValue(null, initialValues[f]);
+                else if (value is System.Collections.IEnumerable && !(value is string) && !(value is Array) || value is System.Text.StringBuilder)
+                    f.SetValue(null, Activator.CreateInstance(value.GetType()));
+                else f.SetValue(null, null);
+            }
+        }
+
+        /// <summary>Runs lines as the start program does; the last report is returned.</summary>
+        public static string Do(this Driver driver, params string[] lines)
+        {
+            string report = "";
+            foreach (var line in lines) report = driver.Run(line);
+            return report;
+        }
+
+        public static T Get<T>(string name) where T : Component => Driver.Find(name).GetComponent<T>();
+
+        public static void NoErrors() =>
+            Assert.DoesNotContain(Host.Log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+    }
+}
