@@ -149,7 +149,7 @@ public class DrawingManager : MonoBehaviour
         while ((point - last).magnitude >= VertexSpacing && verts.Count < DrawnLine.MaxVerts)
         {
             Vector3 next = last + (point - last).normalized * VertexSpacing;
-            if (OverUndrawable(next) || (!InPreviewMode && Game.LeadLeft < VertexSpacing))
+            if (OverUndrawable(next) || (!InPreviewMode && Game.LeadLeft - spent < VertexSpacing - 0.001f))
                 break;
             verts.Add(next);
             last = next;

@@ -32,8 +32,7 @@ namespace Tests
         static System.Collections.Generic.Dictionary<FieldInfo, object> initialValues;
 
         /// <summary>
-        /// Value fields go back to their values before the first game ran, collections to new empty ones,
-        /// references to null.
+        /// Fields go back to their values before the first game ran, with new empty collections.
         /// </summary>
         static void ResetStatics(Type type)
         {
@@ -42,12 +41,13 @@ namespace Tests
             foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 if (f.IsLiteral || f.IsInitOnly) continue;
-                object value = f.GetValue(null);
-                if (!initialValues.ContainsKey(f)) initialValues[f] = f.FieldType.IsValueType ? value : null;
-                if (f.FieldType.IsValueType) f.SetValue(null, initialValues[f]);
-                else if (value is System.Collections.IEnumerable && !(value is string) && !(value is Array) || value is System.Text.StringBuilder)
-                    f.SetValue(null, Activator.CreateInstance(value.GetType()));
-                else f.SetValue(null, null);
+                if (!initialValues.ContainsKey(f))
+                {
+                    object value = f.GetValue(null);
+                    initialValues[f] = f.FieldType.IsValueType || value == null || value is Delegate ? value : value.GetType();
+                }
+                object initial = initialValues[f];
+                f.SetValue(null, initial is Type collection ? Activator.CreateInstance(collection) : initial);
             }
         }
 

@@ -1,0 +1,99 @@
+using DWTD4;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class DrawingTests
+    {
+        static Example.Driver InLevel()
+        {
+            var game = World.Start();
+            game.Do("click TapToPlay", "wait 1");
+            return game;
+        }
+
+        [Fact]
+        public void StrokeSpendsLeadAndBuildsAPhysicalLine()
+        {
+            var game = InLevel();
+            var report = game.Do("draw -2 -3.5 3 -3.5");
+            var line = DrawingManager.Inst.LineInstances[0];
+            Assert.Equal(5, line.LeadUsed, 2);
+            Assert.Equal(7, Game.LeadLeft, 2);
+            Assert.Equal(101 * 2 + 1, line.polygonCollider.points.Length);
+            Assert.True(line.polygonCollider.enabled);
+            Assert.Equal(RigidbodyType2D.Dynamic, line.rigidbody.bodyType);
+            Assert.True(line.rigidbody.mass > 0);
+            Assert.Equal(0.5f, line.rigidbody.centerOfMass.x, 1);
+            Assert.Contains("Lead=0.58", report);
+            Assert.Contains("Star3Marker:Off", report);
+            Assert.Contains("Star2Marker:On", report);
+            game.Do("frames 3");
+            Assert.True(Game.LevelStarted);
+            World.NoErrors();
+        }
+
+        [Fact]
+        public void StrokeStopsWhereTheLeadRunsOutAndSkipsUndrawables()
+        {
+            var game = InLevel();
+            Assert.Contains("Star2Marker:Off", game.Do("draw -8 -3 8 -3"));
+            Assert.Equal(0, Game.LeadLeft, 2);
+            Assert.Equal(12, DrawingManager.Inst.LineInstances[0].LeadUsed, 2);
+
+            game = InLevel();
+            game.Do("draw 0 2 0.5 2");
+            Assert.Empty(DrawingManager.Inst.LineInstances);
+            Assert.Equal(12, Game.LeadLeft, 2);
+        }
+
+        [Fact]
+        public void LineDroppedOnABodyFlashesAndIsRefunded()
+        {
+            var game = InLevel();
+            game.Do("draw -7 -3 -5 -3", "enter Line Player");
+            var line = Object.FindObjectOfType<DrawnLine>();
+            Assert.Empty(DrawingManager.Inst.LineInstances);
+            Assert.Equal(12, Game.LeadLeft, 2);
+            Assert.Equal(Color.red.r, line.lineRenderers[0].startColor.r, 1);
+            game.Do("wait 1.2");
+            Assert.False(line.InUse);
+            Assert.False(Game.LevelStarted);
+        }
+
+        [Fact]
+        public void LineTouchingAnAnchorIsPinned()
+        {
+            var game = InLevel();
+            game.Do("draw -3 1 -1 1", "enter Line Anchor");
+            Assert.Equal(RigidbodyType2D.Static, DrawingManager.Inst.LineInstances[0].rigidbody.bodyType);
+        }
+
+        [Fact]
+        public void PressHeldInPlaceDrawsABallAndATapDrawsNothing()
+        {
+            var game = InLevel();
+            game.Do("press 0 -2", "wait 1", "release 0 -2");
+            var ball = Assert.Single(DrawingManager.Inst.BallInstances);
+            Assert.True(ball.Radius > 0);
+            Assert.Equal(12 - ball.Weight, Game.LeadLeft, 0.01);
+
+            game = InLevel();
+            game.Do("press 0 -2", "release 0 -2");
+            Assert.Empty(DrawingManager.Inst.BallInstances);
+            Assert.Equal(12, Game.LeadLeft, 2);
+        }
+
+        [Fact]
+        public void EraserRemovesALineAndRefundsItsLead()
+        {
+            var game = InLevel();
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4", "draw -2 0 -1 0", "click Erase", "press -1.5 0", "release -1.5 0");
+            Assert.Single(DrawingManager.Inst.LineInstances);
+            Assert.Equal(8, Game.LeadLeft, 2);
+            game.Do("click Draw");
+            Assert.False(DrawingManager.Inst.Erasing);
+        }
+    }
+}
