@@ -57,7 +57,7 @@ namespace Example
                     break;
                 case "click":
                     int n = a.Length > 2 ? int.Parse(a[2]) : 1;
-                    var button = Host.SceneComponents().OfType<Button>().Where(b => b.isActiveAndEnabled && b.name == a[1]).Skip(n - 1).FirstOrDefault()
+                    var button = Host.SceneComponents().OfType<Button>().Where(b => b.isActiveAndEnabled && (b.name == a[1] || b.name == a[1] + "(Clone)")).Skip(n - 1).FirstOrDefault()
                         ?? throw new ArgumentException($"no button {a[1]} on screen");
                     button.onClick.Invoke();
                     Host.Step(1);

@@ -347,7 +347,7 @@ namespace UnityEngine
 
         static GameObject CopyObject(GameObject src, Dictionary<Object, Object> map)
         {
-            var dst = new GameObject(src.name) { layer = src.layer, tag = src.tag };
+            var dst = new GameObject(src.name, src.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes) { layer = src.layer, tag = src.tag };
             dst.active = src.active;
             map[src] = dst;
             foreach (var c in src.components)

@@ -35,7 +35,9 @@ namespace UnityEngine
         public static void Destroy(Object obj) => Host.Destroy(obj, 0);
         public static void Destroy(Object obj, float t) => Host.Destroy(obj, t);
         public static void DontDestroyOnLoad(Object target) { }
-        public static T FindObjectOfType<T>() where T : Object => Host.SceneComponents().OfType<T>().FirstOrDefault();
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+        public static T[] FindObjectsOfType<T>() where T : Object =>
+            Host.SceneComponents().Where(c => c.gameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled)).OfType<T>().ToArray();
     }
 
     public sealed class GameObject : Object

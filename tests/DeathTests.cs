@@ -1,0 +1,92 @@
+using System.Linq;
+using DWTD4;
+using ElvoTro;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class DeathTests
+    {
+        static Example.Driver Started(string level = "Level_Basic")
+        {
+            var game = World.Start();
+            game.Do("click TapToPlay", "wait 1");
+            if (level != "Level_Basic") game.Do("click Restart", "click LevelButton " + level, "wait 1");
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4");
+            return game;
+        }
+
+        [Fact]
+        public void KillTagRestartsTheSegmentWithBloodAnAdAndTheHintNotification()
+        {
+            var game = Started();
+            int ads = 0;
+            APSDK.interstitialADPresent += _ => ads++;
+            var report = game.Do("hit Player Spikes");
+            Assert.Null(Game.PlayerInstance);
+            Assert.Contains("Hint:Notification", report);
+            Assert.NotEmpty(Object.FindObjectsOfType<BloodSplat>());
+            report = game.Do("wait 1.5");
+            Assert.Contains("player=(-6.00, -3.00", report);
+            Assert.Equal(1, ads);
+            Assert.Equal(12, Game.LeadLeft, 2);
+            World.NoErrors();
+        }
+
+        [Fact]
+        public void HardLandingOnAPinnedLineKillsAndASoftOneDoesNot()
+        {
+            var game = World.Start();
+            game.Do("click TapToPlay", "wait 1", "draw -3 1 -1 1", "enter Line Anchor", "frames 4", "hit Player Line 3 3");
+            Assert.True(Game.LevelStarted);
+            game.Do("hit Player Line 8 3");
+            Assert.False(Game.LevelStarted);
+        }
+
+        [Fact]
+        public void BloodSetsPastMaxAreClearedAndPromptComesAtHintPromptDeaths()
+        {
+            var game = Started();
+            game.Do("hit Player Spikes");
+            var firstSet = Object.FindObjectsOfType<BloodSplat>();
+            Assert.NotEmpty(firstSet);
+            for (int i = 0; i < 2; i++)
+                game.Do("wait 1.5", "draw -2 -3.5 2 -3.5", "frames 4", "hit Player Spikes");
+            game.Do("wait 1.5");
+            Assert.All(firstSet, s => Assert.False(s.InUse));
+            Assert.NotEmpty(Object.FindObjectsOfType<BloodSplat>());
+            Assert.Contains("popup: FreeHintsPopup", game.Report());
+        }
+
+        [Fact]
+        public void BlockedPlayerCountsDownThenDiesOrCarriesOn()
+        {
+            var game = Started();
+            Game.PlayerInstance.speed = 0;
+            Assert.Contains("Countdown=3", game.Do("wait 1.6"));
+            Game.PlayerInstance.speed = 2;
+            Assert.DoesNotContain("Countdown", game.Do("wait 0.2"));
+            Game.PlayerInstance.speed = 0;
+            Assert.Contains("Countdown=1", game.Do("wait 3.2"));
+            game.Do("wait 1");
+            Assert.Equal(1, Game.levelDeaths);
+        }
+
+        [Fact]
+        public void KillerWithADeathScenePlaysItThenRestarts()
+        {
+            var game = Started("3");
+            game.Do("hit Player Saw");
+            Assert.NotNull(Game.CurrentDeathScene);
+            Assert.Equal("SawDeath", Game.CurrentDeathScene.animator.CurrentState);
+            Assert.DoesNotContain("HUD", game.Report());
+            Assert.NotEmpty(Host.Find("Saw", false).GetComponentsInChildren<BloodSplat>(true));
+            game.Do("wait 1.5");
+            Assert.NotNull(Game.CurrentDeathScene);
+            Assert.Contains("screens: HUD", game.Do("wait 1.5"));
+            Assert.True(Game.PlayerInstance);
+            World.NoErrors();
+        }
+    }
+}
