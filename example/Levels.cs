@@ -26,7 +26,7 @@ namespace Example
                 Basic("Level_Basic", Environment.Park),
                 Obstacles(), Machines(), EraserTutorial(), Timed(),
                 Basic("Level_Hill", Environment.Park), Basic("Level_Pond", Environment.Park) });
-            var second = new SketchbookDefinition { sketchbookName = "Trains", starsRequired = 6 };
+            var second = new SketchbookDefinition { sketchbookName = "Trains", starsRequired = 15 };
             second.levelSegments.AddRange(new[] { Basic("Level_Station", Environment.Train), Basic("Level_Bridge", Environment.Train) });
             var space = new SketchbookDefinition { sketchbookName = "Orbit", starsRequired = 0 };
             space.levelSegments.AddRange(new[] { Basic("Level_Moon", Environment.Space), Basic("Level_Mars", Environment.Space) });

@@ -27,6 +27,18 @@ namespace Tests
             return new Driver();
         }
 
+        /// <summary>A PlayerPrefs file holding the given keys and values, as a player's earlier runs left it.</summary>
+        public static string Prefs(params (string key, object value)[] entries)
+        {
+            string path = NewPrefsPath();
+            File.WriteAllText(path, System.Text.Json.JsonSerializer.Serialize(entries.ToDictionary(e => e.key, e => e.value)));
+            return path;
+        }
+
+        /// <summary>Ratings for the first levels of season 0, sketchbook 0.</summary>
+        public static (string, object)[] Rated(int levels, int stars = 3) =>
+            Enumerable.Range(0, levels).Select(i => ($"StarRating_0_0_{i}", (object)stars)).ToArray();
+
         public static string NewPrefsPath() => Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".json");
 
         static System.Collections.Generic.Dictionary<FieldInfo, object> initialValues;

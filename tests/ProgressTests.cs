@@ -1,0 +1,71 @@
+using System.Linq;
+using DWTD4;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class ProgressTests
+    {
+        static string Finish(Example.Driver game, string stroke = "draw -2 -3.5 2 -3.5") =>
+            game.Do(stroke, "frames 4", "enter Goal Player");
+
+        [Fact]
+        public void CoinsPayOnlyABetterRatingAndRatingsNeverDrop()
+        {
+            var game = World.Start();
+            game.Do("click TapToPlay", "wait 1");
+            var report = Finish(game, "draw -4 -3.5 3 -3.5");
+            Assert.Contains("Coins=100", report);
+            Assert.Contains("Star2=*", report);
+            Assert.DoesNotContain("Star3=*", report);
+            Assert.Equal(100, Game.TotalCoins);
+
+            game.Do("click Levels", "click LevelButton 1", "wait 1");
+            Assert.Contains("Coins=100", Finish(game));
+            Assert.Equal(200, Game.TotalCoins);
+
+            game.Do("click Levels", "click LevelButton 1", "wait 1");
+            Assert.Contains("Coins=0", Finish(game, "draw -6 -3.5 3.5 -3.5"));
+            Assert.Equal(3, Game.Inst.GetStarRating(0, 0, 0));
+            Assert.Contains("StarCount=3/27", game.Do("click Levels"));
+        }
+
+        [Fact]
+        public void ContinueGoesToTheNextLevelOrToSelectionWhenLocked()
+        {
+            var game = World.Start(World.Prefs(World.Rated(6, 1)));
+            game.Do("click TapToPlay", "wait 1");
+            Assert.Contains("LevelLabel=Level 7", game.Report());
+            Finish(game, "draw -6 -3.5 3.5 -3.5");
+            Assert.Contains("screens: SketchbookSelect", game.Do("click Continue"));
+
+            game = World.Start(World.Prefs(World.Rated(6, 2)));
+            game.Do("click TapToPlay", "wait 1");
+            Finish(game);
+            Assert.Contains("LevelLabel=Level 8", game.Do("click Continue", "wait 1"));
+            Assert.Equal(1, Game.Inst.CurrentSketchbookIndex);
+        }
+
+        [Fact]
+        public void AfterTheLastLevelSeasonSelectShows()
+        {
+            var rated = World.Rated(7).Concat(new (string, object)[] { ("StarRating_0_1_0", 3), ("StarRating_0_1_1", 3), ("StarRating_1_0_0", 3) });
+            var game = World.Start(World.Prefs(rated.ToArray()));
+            game.Do("click TapToPlay", "wait 1");
+            Assert.Contains("Level 2", game.Report());
+            Finish(game);
+            Assert.True(Game.GameComplete);
+            Assert.Contains("screens: SeasonSelect", game.Do("click Continue"));
+            Assert.Equal(1, PNL_SeasonSelect.Inst.FocusedSeason);
+        }
+
+        [Fact]
+        public void TapToPlayGoesToSeasonSelectWhenTheGameIsFinished()
+        {
+            var rated = World.Rated(7).Concat(new (string, object)[] { ("StarRating_0_1_0", 3), ("StarRating_0_1_1", 3), ("StarRating_1_0_0", 3), ("StarRating_1_0_1", 3) });
+            var game = World.Start(World.Prefs(rated.ToArray()));
+            Assert.Contains("screens: SeasonSelect", game.Do("click TapToPlay"));
+        }
+    }
+}
