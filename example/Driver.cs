@@ -118,7 +118,7 @@ namespace Example
             var values = panels.SelectMany(p => p.GetComponentsInChildren<Slider>()).Select(s => $"{s.name}={s.value:0.00}")
                 .Concat(panels.SelectMany(p => p.GetComponentsInChildren<Animator>()).Where(x => x.CurrentState != "").Select(x => $"{x.name}:{x.CurrentState}"));
             sb.AppendLine("shows: " + string.Join(", ", values));
-            sb.AppendLine("buttons: " + string.Join(" ", panels.SelectMany(p => p.GetComponentsInChildren<Button>()).Select(b => b.name)));
+            sb.AppendLine("buttons: " + string.Join(" ", panels.SelectMany(p => p.GetComponentsInChildren<Button>()).Select(b => b.name.Replace("(Clone)", ""))));
             var level = Game.Inst.CurrentLevelSegment;
             if (level)
                 sb.AppendLine($"level: {level.name} started={Game.LevelStarted} lead={Game.LeadLeft:0.00} lines={DrawingManager.Inst.LineInstances.Count} " +

@@ -63,6 +63,9 @@ namespace Example
             screens[(int)PanelID.Nav] = NavBar(c);
             screens[(int)PanelID.Currency] = Currency(c);
             panels.panels = screens;
+            BackTo(screens, panels, PanelID.LevelSelect, PanelID.SketchbookSelect);
+            BackTo(screens, panels, PanelID.SketchbookSelect, PanelID.SeasonSelect);
+            BackTo(screens, panels, PanelID.SeasonSelect, PanelID.MainMenu);
             panels.popupController = Popups(c);
 
             var fader = Ui("Fader", c).Add<Fader>();
@@ -99,6 +102,15 @@ namespace Example
             nav.showBackButton = back;
             nav.backButtonEvent = new UnityEvent();
             return nav;
+        }
+
+        /// <summary>The screen's back button leaves it for the screen above it.</summary>
+        static void BackTo(Behaviour[] screens, PanelManager panels, PanelID from, PanelID to)
+        {
+            var nav = screens[(int)from].GetComponent<NavMenuPanel>();
+            nav.overrideBackButton = true;
+            nav.backButtonEvent.AddPersistentListener(panels, "DisableScreen", from);
+            nav.backButtonEvent.AddPersistentListener(panels, "EnableScreen", to);
         }
 
         static Behaviour MainMenu(Transform c)

@@ -28,7 +28,7 @@ public class PNL_SeasonSelect : MonoBehaviour
         ToggleAnims(true);
     }
 
-    void UpdateSeasons()
+    public void UpdateSeasons()
     {
         for (int i = 0; i < seasonStarTexts.Length; i++)
         {

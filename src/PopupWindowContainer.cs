@@ -69,6 +69,8 @@ public class PopupWindowContainer : MonoBehaviour
         ValvalioHub.Pay(Game.Inst.CurrentSeason.iapId, () => {
             Game.Inst.ManuallyUnlockCurrentSeason();
             PopupCancelled();
+            if (PNL_SeasonSelect.Inst && PNL_SeasonSelect.Inst.isActiveAndEnabled)
+                PNL_SeasonSelect.Inst.UpdateSeasons();
         });
     }
 }

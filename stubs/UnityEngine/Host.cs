@@ -34,6 +34,7 @@ namespace UnityEngine
             Input.Reset();
             Camera.main = null;
             Gizmos.Drawn.Clear();
+            Application.QuitRequested = false;
             Screen.width = 1920;
             Screen.height = 1080;
         }

@@ -91,7 +91,7 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         /// <summary>Host: set once the game asks to quit.</summary>
-        public static bool QuitRequested { get; private set; }
+        public static bool QuitRequested { get; internal set; }
         public static void Quit()
         {
             QuitRequested = true;
