@@ -1,0 +1,78 @@
+using System.Linq;
+using DWTD4;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class ShopTests
+    {
+        [Fact]
+        public void HintSpendsOneAndAPencilTracesTheHintLinesAgainAndAgain()
+        {
+            var game = World.Start(World.Prefs(("HintsAvailable", 2)));
+            game.Do("click TapToPlay", "wait 1");
+            Assert.Contains("Hints=1", game.Do("click Hint", "frames 2"));
+            var level = Game.Inst.CurrentLevelSegment;
+            Assert.True(level.HintEnabled);
+            var pencil = Object.FindObjectsOfType<Pencil>().Single(p => p != DrawingManager.Inst.PencilInstance);
+            Assert.InRange(pencil.transform.position.x, -1.5f, 0);
+            Assert.Equal(-3.5f, pencil.transform.position.y, 2);
+            game.Do("wait 1.8");
+            Assert.False(pencil.InUse);
+            game.Do("wait 1.2");
+            Assert.Contains(Object.FindObjectsOfType<Pencil>(), p => p != DrawingManager.Inst.PencilInstance && p.InUse);
+            game.Do("click Hint");
+            Assert.Equal(1, Game.HintsAvailable);
+        }
+
+        [Fact]
+        public void NoHintsLeftOffersAVideoForFreeHints()
+        {
+            var game = World.Start();
+            game.Do("click TapToPlay", "wait 1");
+            Assert.Contains("popup: FreeHintsPopup", game.Do("click Hint"));
+            var report = game.Do("click WatchVideo");
+            Assert.DoesNotContain("popup", report);
+            Assert.Contains("Hints=2", report);
+        }
+
+        [Fact]
+        public void PencilsAreBrowsedInOrderBoughtWithCoinsAndChosenForGood()
+        {
+            string prefs = World.Prefs(("TotalCoins", 150));
+            var game = World.Start(prefs);
+            Assert.Equal(new[] { LocIDs.Grey_Pencil, LocIDs.Blue_Pencil, LocIDs.Red_Pencil, LocIDs.Gold_Pencil, LocIDs.Rainbow_Pencil },
+                Game.Inst.Pencils.Select(p => p.nameId));
+            game.Do("click Pencils", "click Next", "click Next");
+            Assert.Contains("PencilName=Red Pencil, PencilState=100", game.Report());
+            var report = game.Do("click Buy");
+            Assert.Contains("PencilState=Owned", report);
+            Assert.Contains("CoinCount=50", report);
+            game.Do("click Choose", "click Next", "click Next", "click Buy");
+            Assert.Contains("PencilState=1000", game.Report());
+            Assert.Equal(50, Game.TotalCoins);
+            game.Do("click Previous", "click Previous", "draw -2 0 2 0");
+            Assert.Contains("Sparks", DrawingManager.Inst.LineInstances[0].GetComponentsInChildren<ParticleSystem>().Select(p => p.name));
+            game.Do("click Back");
+            Assert.True(DrawingManager.Inst.PencilInstance.name.StartsWith("Red_Pencil"));
+            game.Quit();
+
+            game = World.Start(prefs);
+            Assert.Equal(LocIDs.Red_Pencil, Game.Inst.CurrentPencilId);
+            game.Do("click TapToPlay", "wait 1", "draw -2 -3.5 2 -3.5");
+            Assert.StartsWith("FancyLine", DrawingManager.Inst.LineInstances[0].name);
+        }
+
+        [Fact]
+        public void AdPencilUnlocksOnTheAdCostthVideo()
+        {
+            var game = World.Start();
+            game.Do("click Pencils", "click Previous", "click Previous");
+            Assert.Contains("PencilName=Gold Pencil, PencilState=0/2", game.Report());
+            Assert.Contains("PencilState=1/2", game.Do("click WatchAd"));
+            Assert.Contains("PencilState=Owned", game.Do("click WatchAd"));
+            Assert.True(Pencil.AtLeastOneBought);
+        }
+    }
+}
