@@ -2,6 +2,7 @@ using System.Linq;
 using DWTD4;
 using UnityEngine;
 using Xunit;
+using System.Collections.Generic;
 
 namespace Tests
 {
@@ -73,6 +74,62 @@ namespace Tests
             Assert.Contains("PencilState=1/2", game.Do("click WatchAd"));
             Assert.Contains("PencilState=Owned", game.Do("click WatchAd"));
             Assert.True(Pencil.AtLeastOneBought);
+        }
+    }
+}
+namespace Tests
+{
+    public class RewardTests
+    {
+        static Example.Driver AtEndOfRun(params (string, object)[] prefs)
+        {
+            var game = World.Start(World.Prefs(World.Rated(5).Concat(prefs).ToArray()));
+            game.Do("click TapToPlay", "wait 1");
+            return game;
+        }
+
+        [Fact]
+        public void JackpotVideoSpinsAMultiplierPaidOnClose()
+        {
+            var game = AtEndOfRun();
+            var report = game.Do("draw -2 -3.5 2 -3.5", "frames 4", "enter Goal Player");
+            Assert.Contains("Jackpot", report);
+            Assert.Contains("CoinsCollected=200", game.Do("click Jackpot"));
+            report = game.Do("click Spin");
+            int won = int.Parse(report.Split("CoinsWon=")[1].Split(',', '\n')[0]);
+            Assert.Contains(won, new[] { 400, 600, 1000 });
+            Assert.False(PNL_EOR.Inst.jackpotButton.activeSelf);
+            Assert.Contains("screens: EOR", game.Do("click Close"));
+            Assert.Equal(won, Game.TotalCoins);
+        }
+
+        [Fact]
+        public void FirstRespinDropsTheFirstMultiplier()
+        {
+            var game = AtEndOfRun();
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4", "enter Goal Player", "click Jackpot", "click Spin");
+            for (int i = 0; i < 12; i++)
+                Assert.DoesNotContain("CoinsWon=400", game.Do("click Respin"));
+        }
+
+        [Fact]
+        public void TicketTakenInALevelGivesACardThatPaysWhenRevealed()
+        {
+            var game = AtEndOfRun(("ScratchieProgress", 3), ("TotalCoins", 10));
+            Assert.True(Example.Driver.Find("ScratchTicket"));
+            var report = game.Do("enter ScratchTicket Player", "wait 0.5");
+            Assert.Contains("ScratchTicketShown", string.Join(" ", Object.FindObjectsOfType<Transform>().Select(t => t.name)));
+            Assert.True(Game.ScratchieTicketCollected);
+            report = game.Do("draw -2 -3.5 2 -3.5", "frames 4", "enter Goal Player");
+            Assert.Contains("screens: EOR Scratchie", report);
+            Assert.Equal(3, report.Split("ScratchItem").Length - 1);
+            game.Do("click ScratchItem 1", "click ScratchItem 2");
+            Assert.Equal(210, Game.TotalCoins);
+            report = game.Do("click ScratchItem 3");
+            Assert.DoesNotContain("Scratchie", report.Split('\n')[0]);
+            Assert.Equal(10 + 200 + 150, Game.TotalCoins);
+            Assert.Equal(1, Game.HintsAvailable);
+            Assert.False(Game.ScratchieTicketCollected);
         }
     }
 }
