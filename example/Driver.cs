@@ -15,7 +15,7 @@ namespace Example
     public class Driver
     {
         public const string Help = "press|drag|release X Y, draw X1 Y1 X2 Y2 ..., click NAME [N], key KEY, wait SECONDS, frames N, " +
-                                   "hit A B [SPEED] [IMPULSE], enter A B, exit A B, move A X Y, screen W H, remote, quit";
+                                   "hit A B [SPEED] [IMPULSE], leave A B, enter A B, exit A B, move A X Y, screen W H, remote, quit";
         int logShown;
 
         /// <summary>Builds and loads the main scene and runs its first frame.</summary>
@@ -71,6 +71,12 @@ namespace Example
                     float impulse = a.Length > 4 ? F(a[4]) : 1;
                     Send(hitA.gameObject, "OnCollisionEnter2D", new Collision2D(hitB, hitA, velocity, impulse, Vector2.up));
                     Send(hitB.gameObject, "OnCollisionEnter2D", new Collision2D(hitA, hitB, -velocity, impulse, Vector2.down));
+                    Host.Step(1);
+                    break;
+                case "leave":
+                    var (leaveA, leaveB) = (ColliderOf(Find(a[1])), ColliderOf(Find(a[2])));
+                    Send(leaveA.gameObject, "OnCollisionExit2D", new Collision2D(leaveB, leaveA, Vector2.zero, 0, Vector2.up));
+                    Send(leaveB.gameObject, "OnCollisionExit2D", new Collision2D(leaveA, leaveB, Vector2.zero, 0, Vector2.down));
                     Host.Step(1);
                     break;
                 case "enter":

@@ -96,10 +96,10 @@ namespace Example
             floor.triggerSprite = new Sprite { name = "Cracked" };
             floor.triggerPfx = floor.destructionPfx = p.Pfx;
 
-            var wind = Go("Wind", t, 0, 1);
+            var wind = Go("Wind", t, 0, 1).Tagged("Untagged", "Ignore Raycast");
             wind.Box(4, 2, true);
             var windArea = wind.Add<WindArea>();
-            windArea.affectedLayers = ~0;
+            windArea.affectedLayers = LayerMask.GetMask("Default");
             windArea.windForce = 100;
 
             var rope = Go("Rope", t, 0, 4).Add<Rope>();
@@ -239,6 +239,8 @@ namespace Example
 
         LevelSegment Timed() => Level("Level_Timed", Environment.Space, 4, (level, t) => {
             level.completionTime = 3;
+            level.onReset = new UnityEvent();
+            level.onReset.AddPersistentListener(Go("Sign", t, 0, 3), "SetActive", false);
             level.noDeathCountdown = true;
         });
     }

@@ -1,0 +1,197 @@
+using System.Linq;
+using DWTD4;
+using UnityEngine;
+using Xunit;
+using static Example.Driver;
+
+namespace Tests
+{
+    public class LevelObjectTests
+    {
+        /// <summary>Plays the nth level of the first sketchbook, unlocked by hand.</summary>
+        static Example.Driver Level(int n)
+        {
+            var game = World.Start(World.Prefs(("SketchbookUnlocked_0_0", 1)));
+            game.Do("click TapToPlay", "wait 1", "click Restart", $"click LevelButton {n}", "wait 1");
+            return game;
+        }
+
+        static T Get<T>(string name) where T : Component => Find(name).GetComponent<T>();
+
+        [Fact]
+        public void BreakableBreaksOnATaggedHardImpactAndComesBack()
+        {
+            var game = Level(2);
+            game.Do("hit Crate Player 1 5", "hit Crate Grabber 1 0.05");
+            Assert.True(Find("Crate"));
+            game.Do("draw -7 -3 -6.5 -3", "frames 4", "hit Crate Grabber 1 0.5");
+            Assert.Null(Host.Find("Crate"));
+            game.Do("hit Player Grabber", "wait 1.5");
+            Assert.True(Find("Crate"));
+        }
+
+        [Fact]
+        public void BumperBouncesScaledAndTurnsThePlayer()
+        {
+            var game = Level(2);
+            var player = Game.PlayerInstance;
+            Host.Call(Get<Bumper>("Bumper"), "OnCollisionEnter2D", new Collision2D(player.collider, Get<Collider2D>("Bumper"), new Vector2(-2, -2), 1, Vector2.up));
+            Assert.Equal(new Vector2(-3, 3), player.rb.velocity);
+            Assert.True(player.transform.localScale.x < 0);
+        }
+
+        [Fact]
+        public void CannonFiresOnDelayAndLoopsDetonationsKillAndTrigger()
+        {
+            var game = Level(3);
+            game.Do("move Player -8 3", "draw -2 -3.5 2 -3.5", "wait 0.8");
+            Assert.Equal("Fire", Find("CannonAnim").GetComponent<Animator>().CurrentState);
+            game.Do("wait 0.4");
+            Assert.Equal(10, Get<Projectile>("Rocket").rb.velocity.y, 1);
+            Assert.True(Find("Barrel"));
+            game.Do("wait 1");
+            Assert.Null(Host.Find("Barrel"));
+            Assert.True(Game.LevelStarted);
+            game.Do("move Player -5 -3", "wait 2");
+            Assert.False(Game.LevelStarted);
+        }
+
+        [Fact]
+        public void ProjectileBouncesByItsModeAndDetonatesOnWalls()
+        {
+            var game = Level(3);
+            game.Do("move Player -8 3", "draw -2 -3.5 2 -3.5", "wait 1.2");
+            var rocket = Get<Projectile>("Rocket");
+            var hit = new Collision2D(Get<Collider2D>("Platform"), rocket.collider, new Vector2(2, -4), 1, Vector2.up);
+            Host.Call(rocket, "OnCollisionEnter2D", hit);
+            Assert.Equal(new Vector2(-1.6f, -3.2f), rocket.rb.velocity);
+            rocket.bounceMode = Projectile.BounceMode.UpNormal;
+            Host.Call(rocket, "OnCollisionEnter2D", hit);
+            Assert.Equal(3.58f, rocket.rb.velocity.y, 2);
+            game.Do("hit Rocket FloorLeft");
+            Assert.False(rocket.InUse);
+        }
+
+        [Fact]
+        public void ChainLinksLieAlongTheVerticesHingedInAChain()
+        {
+            Level(2);
+            var links = Object.FindObjectsOfType<ChainLink>();
+            Assert.Equal(6, links.Length);
+            Assert.Equal(Get<Rigidbody2D>("ChainStart"), links[0].hingeJoint.connectedBody);
+            for (int i = 1; i < links.Length; i++)
+                Assert.Equal(links[i - 1].GetComponent<Rigidbody2D>(), links[i].hingeJoint.connectedBody);
+            Assert.Equal(links.Last().GetComponent<Rigidbody2D>(), Get<HingeJoint2D>("ChainEnd").connectedBody);
+            Assert.All(links, l => Assert.False(l.GetComponent<Rigidbody2D>().simulated));
+        }
+
+        [Fact]
+        public void FragileFloorCracksThenBreaks()
+        {
+            var game = Level(2);
+            game.Do("hit FragileFloor Player");
+            Assert.Equal("Cracked", Get<SpriteRenderer>("FragileFloor").sprite.name);
+            game.Do("hit FragileFloor Player");
+            Assert.True(Find("FragileFloor"));
+            game.Do("wait 0.2", "hit FragileFloor Player");
+            Assert.Null(Host.Find("FragileFloor"));
+        }
+
+        [Fact]
+        public void GrabberDescendsOnATargetGrabsItAndRises()
+        {
+            var game = Level(2);
+            game.Do("move Player 3 -3", "wait 0.3");
+            Assert.InRange(Find("Grabber").transform.position.y, -3f, 1.9f);
+            game.Do("enter Grabber Player", "wait 0.4");
+            Assert.Equal(Find("Grabber").transform, Game.PlayerInstance.transform.parent);
+            Assert.True(Game.PlayerInstance.rb.isKinematic);
+            Assert.Equal("Untagged", Find("Grabber").tag);
+            game.Do("wait 0.6");
+            Assert.Equal(2, Find("Grabber").transform.position.y, 2);
+        }
+
+        [Fact]
+        public void MovingObjectWaitsForALineInItsWayAndLoops()
+        {
+            var game = Level(3);
+            var platform = Find("Platform").transform;
+            string lineX = (platform.position.x + 0.5f).ToString(System.Globalization.CultureInfo.InvariantCulture);
+            game.Do("move Player -8 3", $"draw {lineX} -2.5 {lineX} -3.5", "frames 2");
+            float held = platform.position.x;
+            game.Do("wait 0.5");
+            Assert.Equal(held, platform.position.x, 3);
+            game.Do("click Erase", $"press {lineX} -3", $"release {lineX} -3", "wait 0.3");
+            Assert.True(platform.position.x > held);
+            game.Do("wait 1.2");
+            Assert.True(platform.position.x < held);
+        }
+
+        [Fact]
+        public void ButtonMovesTheGateAndReleasesWhenNothingPresses()
+        {
+            var game = Level(3);
+            var gate = Find("Gate").transform;
+            game.Do("hit Button Player 1 0.5");
+            Assert.Equal(-2, gate.position.y, 2);
+            game.Do("hit Button Player 1 2", "wait 1.1");
+            Assert.Equal(1, gate.position.y, 2);
+            game.Do("leave Button Player", "wait 1.7");
+            Assert.Equal(-2, gate.position.y, 2);
+        }
+
+        [Fact]
+        public void TrapDoorOpensOnThePlayerAndTriggersResetWithTheLevel()
+        {
+            var game = Level(3);
+            game.Do("enter TrapTrigger Saw");
+            Assert.Equal(RigidbodyType2D.Static, Get<Rigidbody2D>("TrapDoor").bodyType);
+            game.Do("enter TrapTrigger Player");
+            Assert.Equal(RigidbodyType2D.Dynamic, Get<Rigidbody2D>("TrapDoor").bodyType);
+            Find("TrapDoor").SetActive(false);
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4", "click Retry", "wait 1.5");
+            Assert.True(Find("TrapDoor"));
+        }
+
+        [Fact]
+        public void WindPushesBodiesInside()
+        {
+            var game = Level(2);
+            game.Do("draw -7 -3 -6.5 -3", "frames 4", "enter Wind RopeWeightA", "frames 3");
+            Assert.True(Get<Rigidbody2D>("RopeWeightA").velocity.x > 0);
+            Assert.Equal(0, Get<Rigidbody2D>("Crate")?.velocity.x ?? 0);
+        }
+
+        [Fact]
+        public void RopeDrawsItsCatenaryAndBalancesLengthsWhileSimulating()
+        {
+            var game = Level(2);
+            var rope = Get<Rope>("Rope");
+            var start = Get<DistanceJoint2D>("RopeWeightA");
+            var end = Get<DistanceJoint2D>("RopeWeightB");
+            var curve = Find("RopeWeightA").GetComponent<LineRenderer>();
+            Assert.Equal(10, curve.positionCount);
+            Assert.True(curve.GetPosition(5).y < Vector3.Lerp(curve.GetPosition(0), curve.GetPosition(9), 5 / 9f).y);
+            start.reactionForce = new Vector2(0, 5);
+            game.Do("frames 2");
+            Assert.Equal(3.5f, start.distance, 3);
+            game.Do("draw -7 -3 -6.5 -3", "frames 4");
+            start.reactionForce = new Vector2(0, 5);
+            game.Do("frames 2");
+            Assert.True(start.distance > 3.5f);
+            Assert.Equal(7, start.distance + end.distance, 3);
+        }
+
+        [Fact]
+        public void UndrawableFlashesWhenTheLevelOpens()
+        {
+            var game = World.Start();
+            game.Do("click TapToPlay", "wait 0.3");
+            var sprite = Get<SpriteRenderer>("NoDraw");
+            game.Do("wait 0.3");
+            Assert.True(sprite.color.a > 0.2f);
+            game.Do("wait 1");
+            Assert.Equal(0.2f, sprite.color.a, 3);
+        }
+    }
+}
