@@ -195,3 +195,86 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class LevelEventTests
+    {
+        static Example.Driver Level(int n)
+        {
+            var game = World.Start(World.Prefs(("SketchbookUnlocked_0_0", 1)));
+            game.Do("click TapToPlay", "wait 1", "click Restart", $"click LevelButton {n}", "wait 1");
+            return game;
+        }
+
+        [Fact]
+        public void ExplosiveTriggerFiresAndResetsWithTheLevel()
+        {
+            var game = Level(3);
+            Example.Driver.Find("Explosive").GetComponent<ExplosiveTrigger>().Trigger();
+            Assert.Null(Host.Find("Barrel"));
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4", "click Retry", "wait 1.5");
+            Assert.True(Example.Driver.Find("Barrel"));
+        }
+
+        [Fact]
+        public void EraserTutorialStopsTimeUntilTheEraserThenShowsTheStrokeUntilItsEnd()
+        {
+            var game = Level(4);
+            Assert.True(Game.Inst.CurrentLevelSegment.HintEnabled);
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4", "enter EraserFtue Player");
+            Assert.Equal(0, Time.timeScale);
+            Assert.True(Fader.Inst.gameObject.activeSelf);
+            var eraser = DrawingManager.Inst.ftueEraserInstance;
+            Assert.False(eraser.activeSelf);
+            game.Do("click Erase", "frames 2");
+            Assert.Equal(1, Time.timeScale);
+            Assert.False(Fader.Inst.gameObject.activeSelf);
+            Assert.True(eraser.activeSelf);
+            float x = eraser.transform.position.x;
+            game.Do("wait 0.3");
+            Assert.NotEqual(x, eraser.transform.position.x);
+            Assert.InRange(eraser.transform.position.x, -2, 2);
+            game.Do("enter EraserFtueEnd Player");
+            Assert.False(eraser.activeSelf);
+        }
+
+        [Fact]
+        public void TimersSpawnFireAnimateAheadAndResetAfterAPhysicsStep()
+        {
+            var game = Level(3);
+            game.Do("move Player -8 3", "draw -2 -3.5 2 -3.5", "frames 3", "wait 1.2");
+            Assert.Equal("Fire", Example.Driver.Find("EventCannon").GetComponentInChildren<Animator>().CurrentState);
+            Assert.Single(Object.FindObjectsOfType<Projectile>());
+            game.Do("wait 0.4");
+            Assert.Equal(2, Object.FindObjectsOfType<Projectile>().Length);
+            Assert.Null(Host.Find("Boulder"));
+            game.Do("wait 0.5");
+            Assert.Equal(new Vector3(0, 4), Example.Driver.Find("Boulder").transform.position);
+
+            game = Level(5);
+            Assert.Null(Host.Find("Sign"));
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4", "wait 2.8");
+            Assert.DoesNotContain("screens: EOR", game.Report());
+            Assert.Contains("screens: EOR", game.Do("wait 0.3"));
+        }
+
+        [Fact]
+        public void SplatsGrowOnTheirTargetAndArtFollowsTheEnvironment()
+        {
+            var game = Level(3);
+            Assert.StartsWith("TrainArt", Game.PlayerInstance.CurrentArt.name);
+            Game.PlayerInstance.CurrentArt.gameObject.layer = 5;
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4", "click Retry");
+            var splat = Object.FindObjectsOfType<BloodSplat>()[0];
+            float start = splat.transform.lossyScale.x;
+            game.Do("wait 0.4");
+            Assert.True(start < splat.transform.lossyScale.x);
+            Assert.InRange(splat.transform.lossyScale.x, 0.2f, 0.5f);
+            game.Do("wait 1.2");
+            Assert.Equal(0, Game.PlayerInstance.CurrentArt.gameObject.layer);
+            game.Do("click Restart", "click LevelButton 5", "wait 1");
+            Assert.StartsWith("SpaceArt", Game.PlayerInstance.CurrentArt.name);
+        }
+    }
+}
