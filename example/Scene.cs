@@ -17,6 +17,7 @@ namespace Example
             var seasons = new Levels(prefabs).Seasons();
 
             var camera = Go("Main Camera", null, 0, 0).Add<Camera>();
+            camera.backgroundColor = new Color(0.2f, 0.2f, 0.3f);
             camera.transform.position = new Vector3(0, 0, -10);
             camera.MakeMain();
             camera.gameObject.Add<MainCam>().cam = camera;
@@ -74,6 +75,7 @@ namespace Example
             bars.bars = new[] { Ui("LeftBar", bars.transform).Add<Image>(), Ui("RightBar", bars.transform).Add<Image>() };
 
             var promo = Ui("CrossPromo", c);
+            promo.transform.position = new Vector3(960, 540);
             promo.Add<Image>();
             var crossPromo = promo.Add<NativeCrossPromo>();
             var test = Ui("AdsTest", c).Add<ValvalioAdsTest>();

@@ -16,14 +16,16 @@ namespace Tests
     /// </summary>
     public static class World
     {
-        public static Driver Start(string prefsPath = null, int seed = 1)
+        public static Driver Start(string prefsPath = null, int width = 1920, int height = 1080)
         {
             Host.Reset();
+            Screen.width = width;
+            Screen.height = height;
             foreach (var assembly in new[] { typeof(DWTD4.Game).Assembly, typeof(AudioController).Assembly })
                 foreach (var type in assembly.GetTypes().SelectMany(t => new[] { t, t.BaseType }).Where(t => t != null && !t.ContainsGenericParameters).Distinct())
                     ResetStatics(type);
             PlayerPrefs.Path = prefsPath ?? NewPrefsPath();
-            UnityEngine.Random.InitState(seed);
+            UnityEngine.Random.InitState(1);
             return new Driver();
         }
 

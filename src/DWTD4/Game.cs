@@ -618,6 +618,7 @@ namespace DWTD4 {
 			if (CurrentLevelSegment)
 				Destroy(CurrentLevelSegment.gameObject);
 			CurrentLevelSegment = null;
+			MainCam.Inst.ResetBackGround();
 		}
 
 		/// <summary>

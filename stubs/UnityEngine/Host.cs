@@ -35,8 +35,8 @@ namespace UnityEngine
             Camera.main = null;
             Gizmos.Drawn.Clear();
             Application.QuitRequested = false;
-            Screen.width = 1920;
-            Screen.height = 1080;
+            Application.systemLanguage = SystemLanguage.English;
+            RemoteSettings.Reset();
         }
 
         /// <summary>A prefab asset: a hierarchy outside the scene whose scripts never run.</summary>

@@ -204,6 +204,8 @@ namespace UnityEngine
             }
         }
 
+        internal static void Reset() => values = null;
+
         public static void ForceUpdate()
         {
             values = null;
