@@ -35,6 +35,18 @@ namespace Tests
         }
 
         [Fact]
+        public void DeathEffectReturnsToItsPoolAfterItsTimeAndIsReused()
+        {
+            var game = Started();
+            game.Do("hit Player Spikes");
+            var effect = Object.FindObjectsOfType<TimedDestroy>().Single(e => e.transform.position == new Vector3(-6, -3));
+            game.Do("wait 3");
+            Assert.False(effect.InUse);
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4", "hit Player Spikes");
+            Assert.True(effect.InUse);
+        }
+
+        [Fact]
         public void HardLandingOnAPinnedLineKillsAndASoftOneDoesNot()
         {
             var game = World.Start();

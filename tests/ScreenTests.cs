@@ -109,6 +109,10 @@ namespace Tests
             game.Do("click TapToPlay", "wait 1", "draw -2 -3.5 2 -3.5", "frames 4", "enter Goal Player");
             Assert.Contains("screens: LevelSelect", game.Do("key Escape"));
             Assert.Null(Game.Inst.CurrentLevelSegment);
+
+            game = World.Start(World.Prefs(World.Rated(5)));
+            game.Do("click TapToPlay", "wait 1", "draw -2 -3.5 2 -3.5", "frames 4", "enter Goal Player", "click Jackpot");
+            Assert.Contains("screens: EOR\n", game.Do("key Escape"));
         }
     }
 }
