@@ -222,28 +222,23 @@ public class DrawingManager : MonoBehaviour
 
     void Erase(Vector3 point)
     {
-        foreach (DrawnLine line in LineInstances)
+        DrawnLine line = LineInstances.Find(l => l.polygonCollider.OverlapPoint(point));
+        DrawnBall ball = line ? null : BallInstances.Find(b => b.collider.OverlapPoint(point));
+        if (line)
         {
-            if (line.polygonCollider.OverlapPoint(point))
-            {
-                LineInstances.Remove(line);
-                Game.Inst.ResetLead(line.LeadUsed);
-                Pooling.Recycle(line);
-                AudioController.Play("Line_Erase");
-                return;
-            }
+            LineInstances.Remove(line);
+            Game.Inst.ResetLead(line.LeadUsed);
         }
-        foreach (DrawnBall ball in BallInstances)
+        else if (ball)
         {
-            if (ball.collider.OverlapPoint(point))
-            {
-                BallInstances.Remove(ball);
-                Game.Inst.ResetLead(ball.Weight);
-                Pooling.Recycle(ball);
-                AudioController.Play("Line_Erase");
-                return;
-            }
+            BallInstances.Remove(ball);
+            Game.Inst.ResetLead(ball.Weight);
         }
+        else
+            return;
+
+        Pooling.Recycle(line ? (PooledObject)line : ball);
+        AudioController.Play("Line_Erase");
     }
 
     /// <summary>

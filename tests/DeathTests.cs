@@ -8,11 +8,10 @@ namespace Tests
 {
     public class DeathTests
     {
-        static Example.Driver Started(string level = "Level_Basic")
+        static Example.Driver Started(int level = 0)
         {
-            var game = World.Start();
-            game.Do("click TapToPlay", "wait 1");
-            if (level != "Level_Basic") game.Do("click Restart", "click LevelButton " + level, "wait 1");
+            var game = level == 0 ? World.Start() : World.PlayLevel(level);
+            if (level == 0) game.Do("click TapToPlay", "wait 1");
             game.Do("draw -2 -3.5 2 -3.5", "frames 4");
             return game;
         }
@@ -88,7 +87,7 @@ namespace Tests
         [Fact]
         public void KillerWithADeathScenePlaysItThenRestarts()
         {
-            var game = Started("3");
+            var game = Started(3);
             game.Do("hit Player Saw");
             Assert.NotNull(Game.CurrentDeathScene);
             Assert.Equal("SawDeath", Game.CurrentDeathScene.animator.CurrentState);

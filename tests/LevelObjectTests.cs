@@ -8,20 +8,12 @@ namespace Tests
 {
     public class LevelObjectTests
     {
-        /// <summary>Plays the nth level of the first sketchbook, unlocked by hand.</summary>
-        static Example.Driver Level(int n)
-        {
-            var game = World.Start(World.Prefs(("SketchbookUnlocked_0_0", 1)));
-            game.Do("click TapToPlay", "wait 1", "click Restart", $"click LevelButton {n}", "wait 1");
-            return game;
-        }
-
         static T Get<T>(string name) where T : Component => Find(name).GetComponent<T>();
 
         [Fact]
         public void BreakableBreaksOnATaggedHardImpactAndComesBack()
         {
-            var game = Level(2);
+            var game = World.PlayLevel(2);
             game.Do("hit Crate Player 1 5", "hit Crate Grabber 1 0.05");
             Assert.True(Find("Crate"));
             game.Do("draw -7 -3 -6.5 -3", "frames 4", "hit Crate Grabber 1 0.5");
@@ -33,7 +25,7 @@ namespace Tests
         [Fact]
         public void BumperBouncesScaledAndTurnsThePlayer()
         {
-            var game = Level(2);
+            var game = World.PlayLevel(2);
             var player = Game.PlayerInstance;
             Host.Call(Get<Bumper>("Bumper"), "OnCollisionEnter2D", new Collision2D(player.collider, Get<Collider2D>("Bumper"), new Vector2(-2, -2), 1, Vector2.up));
             Assert.Equal(new Vector2(-3, 3), player.rb.velocity);
@@ -43,7 +35,7 @@ namespace Tests
         [Fact]
         public void CannonFiresOnDelayAndLoopsDetonationsKillAndTrigger()
         {
-            var game = Level(3);
+            var game = World.PlayLevel(3);
             game.Do("move Player -8 3", "draw -2 -3.5 2 -3.5", "wait 0.8");
             Assert.Equal("Fire", Find("CannonAnim").GetComponent<Animator>().CurrentState);
             game.Do("wait 0.4");
@@ -59,7 +51,7 @@ namespace Tests
         [Fact]
         public void ProjectileBouncesByItsModeAndDetonatesOnWalls()
         {
-            var game = Level(3);
+            var game = World.PlayLevel(3);
             game.Do("move Player -8 3", "draw -2 -3.5 2 -3.5", "wait 1.2");
             var rocket = Get<Projectile>("Rocket");
             var hit = new Collision2D(Get<Collider2D>("Platform"), rocket.collider, new Vector2(2, -4), 1, Vector2.up);
@@ -75,7 +67,7 @@ namespace Tests
         [Fact]
         public void ChainLinksLieAlongTheVerticesHingedInAChain()
         {
-            Level(2);
+            World.PlayLevel(2);
             var links = Object.FindObjectsOfType<ChainLink>();
             Assert.Equal(6, links.Length);
             Assert.Equal(Get<Rigidbody2D>("ChainStart"), links[0].hingeJoint.connectedBody);
@@ -88,7 +80,7 @@ namespace Tests
         [Fact]
         public void FragileFloorCracksThenBreaks()
         {
-            var game = Level(2);
+            var game = World.PlayLevel(2);
             game.Do("hit FragileFloor Player");
             Assert.Equal("Cracked", Get<SpriteRenderer>("FragileFloor").sprite.name);
             game.Do("hit FragileFloor Player");
@@ -100,7 +92,7 @@ namespace Tests
         [Fact]
         public void GrabberDescendsOnATargetGrabsItAndRises()
         {
-            var game = Level(2);
+            var game = World.PlayLevel(2);
             game.Do("move Player 3 -3", "wait 0.3");
             Assert.InRange(Find("Grabber").transform.position.y, -3f, 1.9f);
             game.Do("enter Grabber Player", "wait 0.4");
@@ -114,7 +106,7 @@ namespace Tests
         [Fact]
         public void MovingObjectWaitsForALineInItsWayAndLoops()
         {
-            var game = Level(3);
+            var game = World.PlayLevel(3);
             var platform = Find("Platform").transform;
             string lineX = (platform.position.x + 0.5f).ToString(System.Globalization.CultureInfo.InvariantCulture);
             game.Do("move Player -8 3", $"draw {lineX} -2.5 {lineX} -3.5", "frames 2");
@@ -130,7 +122,7 @@ namespace Tests
         [Fact]
         public void ButtonMovesTheGateAndReleasesWhenNothingPresses()
         {
-            var game = Level(3);
+            var game = World.PlayLevel(3);
             var gate = Find("Gate").transform;
             game.Do("hit Button Player 1 0.5");
             Assert.Equal(-2, gate.position.y, 2);
@@ -143,7 +135,7 @@ namespace Tests
         [Fact]
         public void TrapDoorOpensOnThePlayerAndTriggersResetWithTheLevel()
         {
-            var game = Level(3);
+            var game = World.PlayLevel(3);
             game.Do("enter TrapTrigger Saw");
             Assert.Equal(RigidbodyType2D.Static, Get<Rigidbody2D>("TrapDoor").bodyType);
             game.Do("enter TrapTrigger Player");
@@ -156,7 +148,7 @@ namespace Tests
         [Fact]
         public void WindPushesBodiesInside()
         {
-            var game = Level(2);
+            var game = World.PlayLevel(2);
             game.Do("draw -7 -3 -6.5 -3", "frames 4", "enter Wind RopeWeightA", "frames 3");
             Assert.True(Get<Rigidbody2D>("RopeWeightA").velocity.x > 0);
             Assert.Equal(0, Get<Rigidbody2D>("Crate")?.velocity.x ?? 0);
@@ -165,7 +157,7 @@ namespace Tests
         [Fact]
         public void RopeDrawsItsCatenaryAndBalancesLengthsWhileSimulating()
         {
-            var game = Level(2);
+            var game = World.PlayLevel(2);
             var rope = Get<Rope>("Rope");
             var start = Get<DistanceJoint2D>("RopeWeightA");
             var end = Get<DistanceJoint2D>("RopeWeightB");
@@ -200,17 +192,10 @@ namespace Tests
 {
     public class LevelEventTests
     {
-        static Example.Driver Level(int n)
-        {
-            var game = World.Start(World.Prefs(("SketchbookUnlocked_0_0", 1)));
-            game.Do("click TapToPlay", "wait 1", "click Restart", $"click LevelButton {n}", "wait 1");
-            return game;
-        }
-
         [Fact]
         public void ExplosiveTriggerFiresAndResetsWithTheLevel()
         {
-            var game = Level(3);
+            var game = World.PlayLevel(3);
             Example.Driver.Find("Explosive").GetComponent<ExplosiveTrigger>().Trigger();
             Assert.Null(Host.Find("Barrel"));
             game.Do("draw -2 -3.5 2 -3.5", "frames 4", "click Retry", "wait 1.5");
@@ -220,7 +205,7 @@ namespace Tests
         [Fact]
         public void EraserTutorialStopsTimeUntilTheEraserThenShowsTheStrokeUntilItsEnd()
         {
-            var game = Level(4);
+            var game = World.PlayLevel(4);
             Assert.True(Game.Inst.CurrentLevelSegment.HintEnabled);
             game.Do("draw -2 -3.5 2 -3.5", "frames 4", "enter EraserFtue Player");
             Assert.Equal(0, Time.timeScale);
@@ -242,7 +227,7 @@ namespace Tests
         [Fact]
         public void TimersSpawnFireAnimateAheadAndResetAfterAPhysicsStep()
         {
-            var game = Level(3);
+            var game = World.PlayLevel(3);
             game.Do("move Player -8 3", "draw -2 -3.5 2 -3.5", "frames 3", "wait 1.2");
             Assert.Equal("Fire", Example.Driver.Find("EventCannon").GetComponentInChildren<Animator>().CurrentState);
             Assert.Single(Object.FindObjectsOfType<Projectile>());
@@ -252,7 +237,7 @@ namespace Tests
             game.Do("wait 0.5");
             Assert.Equal(new Vector3(0, 4), Example.Driver.Find("Boulder").transform.position);
 
-            game = Level(5);
+            game = World.PlayLevel(5);
             Assert.Null(Host.Find("Sign"));
             game.Do("draw -2 -3.5 2 -3.5", "frames 4", "wait 2.8");
             Assert.DoesNotContain("screens: EOR", game.Report());
@@ -262,7 +247,7 @@ namespace Tests
         [Fact]
         public void SplatsGrowOnTheirTargetAndArtFollowsTheEnvironment()
         {
-            var game = Level(3);
+            var game = World.PlayLevel(3);
             Assert.StartsWith("TrainArt", Game.PlayerInstance.CurrentArt.name);
             Game.PlayerInstance.CurrentArt.gameObject.layer = 5;
             game.Do("draw -2 -3.5 2 -3.5", "frames 4", "click Retry");

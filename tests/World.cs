@@ -65,6 +65,14 @@ namespace Tests
             }
         }
 
+        /// <summary>Plays the nth level of the first sketchbook, unlocked by hand.</summary>
+        public static Driver PlayLevel(int n)
+        {
+            var game = Start(Prefs(("SketchbookUnlocked_0_0", 1)));
+            game.Do("click TapToPlay", "wait 1", "click Restart", $"click LevelButton {n}", "wait 1");
+            return game;
+        }
+
         /// <summary>Runs lines as the start program does; the last report is returned.</summary>
         public static string Do(this Driver driver, params string[] lines)
         {
