@@ -97,7 +97,7 @@ namespace Example
                     Host.Step(1);
                     break;
                 case "remote": RemoteSettings.ForceUpdate(); Host.Step(1); break;
-                case "quit": Quit(); return "bye";
+                case "quit": Quit(); return "bye\n";
                 default: return "unknown command; try: " + Help;
             }
             return Report();

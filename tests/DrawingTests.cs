@@ -35,6 +35,24 @@ namespace Tests
         }
 
         [Fact]
+        public void LinesTakeTheirPencilsColoursDecalsAndParticles()
+        {
+            var game = InLevel();
+            game.Do("draw -2 -3.5 0 -3.5");
+            Assert.Equal(0.5f, DrawingManager.Inst.LineInstances[0].lineRenderers[0].colorGradient.Evaluate(0).r, 2);
+
+            game = World.Start(World.Prefs(("CurrentPencilId", (int)LocIDs.Red_Pencil), ("UnlockedRed_Pencil", 1)));
+            game.Do("click TapToPlay", "wait 1", "draw -2 -3.5 0 -3.5", "frames 2");
+            var line = DrawingManager.Inst.LineInstances[0];
+            Assert.Equal(0.15f, line.lineRenderers[0].startWidth);
+            Assert.Equal(6, line.GetComponentsInChildren<LineDecal>().Length);
+            Assert.Equal(3, line.GetComponentsInChildren<LineEffect>().Length - 6);
+            var sparks = line.particleSystems[0];
+            Assert.True(sparks.isPlaying);
+            Assert.Equal(20, sparks.emission.rateOverTime.constant, 1);
+        }
+
+        [Fact]
         public void StrokeStopsWhereTheLeadRunsOutAndSkipsUndrawables()
         {
             var game = InLevel();
