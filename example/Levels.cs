@@ -21,19 +21,19 @@ namespace Example
         public List<SeasonDefinition> Seasons()
         {
             var parkColors = new[] { new Color(0.9f, 0.95f, 1f), new Color(1f, 0.9f, 0.8f), new Color(0.1f, 0.1f, 0.2f) };
-            var first = new SketchbookDefinition { sketchbookName = "Doodles", starsRequired = 0 };
+            var first = new SketchbookDefinition { starsRequired = 0 };
             first.levelSegments.AddRange(new[] {
                 Basic("Level_Basic", Environment.Park),
                 Obstacles(), Machines(), EraserTutorial(), Timed(),
                 Basic("Level_Hill", Environment.Park), Basic("Level_Pond", Environment.Park) });
-            var second = new SketchbookDefinition { sketchbookName = "Trains", starsRequired = 15 };
+            var second = new SketchbookDefinition { starsRequired = 15 };
             second.levelSegments.AddRange(new[] { Basic("Level_Station", Environment.Train), Basic("Level_Bridge", Environment.Train) });
-            var space = new SketchbookDefinition { sketchbookName = "Orbit", starsRequired = 0 };
+            var space = new SketchbookDefinition { starsRequired = 0 };
             space.levelSegments.AddRange(new[] { Basic("Level_Moon", Environment.Space), Basic("Level_Mars", Environment.Space) });
 
-            var season1 = new SeasonDefinition { seasonName = "Season 1", backgroundColorAssignments = parkColors };
+            var season1 = new SeasonDefinition { backgroundColorAssignments = parkColors };
             season1.sketchbookDefinitions.AddRange(new[] { first, second });
-            var season2 = new SeasonDefinition { seasonName = "Season 2", iapId = "season_2", backgroundColorAssignments = parkColors };
+            var season2 = new SeasonDefinition { iapId = "season_2", backgroundColorAssignments = parkColors };
             season2.sketchbookDefinitions.Add(space);
             return new List<SeasonDefinition> { season1, season2 };
         }

@@ -5,12 +5,10 @@ using UnityEngine;
 /// </summary>
 public class PooledObject : MonoBehaviour
 {
-    public GameObject Prefab { get; private set; }
     public bool InUse { get; private set; }
 
     public virtual void OnSpawn(GameObject prefab)
     {
-        Prefab = prefab;
         InUse = true;
     }
 

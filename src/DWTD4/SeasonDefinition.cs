@@ -4,7 +4,6 @@ using UnityEngine;
 namespace DWTD4 {
 	[System.Serializable]
 	public class SeasonDefinition {
-		public string seasonName;
 		public string iapId;
 		public List<SketchbookDefinition> sketchbookDefinitions = new List<SketchbookDefinition>();
 		public Color[] backgroundColorAssignments;

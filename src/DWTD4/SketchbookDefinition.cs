@@ -3,7 +3,6 @@ using System.Collections.Generic;
 namespace DWTD4 {
 	[System.Serializable]
 	public class SketchbookDefinition {
-		public string sketchbookName;
 		public int starsRequired;
 		public List<LevelSegment> levelSegments = new List<LevelSegment>();
 

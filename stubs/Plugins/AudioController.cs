@@ -9,14 +9,12 @@ public static class AudioController
     public static Dictionary<string, string> Categories = new Dictionary<string, string>();
     public static Dictionary<string, float> CategoryVolumes = new Dictionary<string, float>();
     public static HashSet<string> Playing = new HashSet<string>();
-    public static List<string> History = new List<string>();
     public static bool Paused { get; private set; }
 
     public static void Play(string audioId)
     {
         if (string.IsNullOrEmpty(audioId)) return;
         Playing.Add(audioId);
-        History.Add(audioId);
     }
 
     public static void Stop(string audioId) => Playing.Remove(audioId ?? "");

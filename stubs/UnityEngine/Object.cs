@@ -68,7 +68,6 @@ namespace UnityEngine
         /// <summary>Active with every parent, assets included (what GetComponentsInChildren looks at).</summary>
         internal bool ActiveChain => active && (tr.parent == null || tr.parent.gameObject.ActiveChain);
         public bool activeInHierarchy => !destroyed && ActiveChain && !IsAsset;
-        public GameObject[] ChildObjects => tr.children.Select(c => c.gameObject).ToArray();
 
         public void SetActive(bool value)
         {
@@ -88,7 +87,6 @@ namespace UnityEngine
             return c;
         }
 
-        public bool CompareTag(string t) => tag == t;
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault(c => !(c as Object).destroyed);
         public Component GetComponent(Type t) => components.FirstOrDefault(c => t.IsInstanceOfType(c) && !c.destroyed);
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
@@ -130,7 +128,6 @@ namespace UnityEngine
         public Transform transform => go.transform;
         public override string name { get => go.name; set => go.name = value; }
         public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string t) => go.tag == t;
         public T GetComponent<T>() => go.GetComponent<T>();
         public Component GetComponent(Type t) => go.GetComponent(t);
         public T[] GetComponents<T>() => go.GetComponents<T>();
@@ -140,7 +137,7 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value = null) => go.SendMessage(methodName, value);
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         [NonSerialized] internal Transform parentTr;
         [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
@@ -150,10 +147,6 @@ namespace UnityEngine
 
         public Transform parent { get => parentTr; set => SetParent(value, true); }
         public Transform root => parentTr == null ? this : parentTr.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
-        public Transform Find(string n) => children.FirstOrDefault(c => c.name == n);
 
         public void SetParent(Transform p, bool worldPositionStays = true)
         {

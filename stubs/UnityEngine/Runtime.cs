@@ -148,7 +148,6 @@ namespace UnityEngine
             Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
         public static void Save() => File.WriteAllText(Path, JsonSerializer.Serialize(Values));
     }
 

@@ -39,9 +39,6 @@ namespace UnityEngine.Events
             persistentCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument });
 
         public void AddListener(UnityAction call) => (listeners ??= new List<UnityAction>()).Add(call);
-        public void RemoveListener(UnityAction call) => listeners?.Remove(call);
-        public void RemoveAllListeners() => listeners?.Clear();
-        public int GetPersistentEventCount() => persistentCalls.Count;
         public Object GetPersistentTarget(int index) => persistentCalls[index].target;
         public string GetPersistentMethodName(int index) => persistentCalls[index].methodName;
 
@@ -76,7 +73,6 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite;
-        public float fillAmount = 1;
     }
 
     public class Slider : Behaviour
@@ -87,7 +83,6 @@ namespace UnityEngine.UI
     public class Button : Behaviour
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
-        public bool interactable = true;
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 }
