@@ -223,6 +223,7 @@ namespace Example
             var saw = Go("Saw", t, 0, 0).Tagged("Kill");
             saw.Add<CircleCollider2D>();
             saw.Sprite();
+            saw.Add<StencilReferenceOverride>();
             saw.Add<DeathSceneObject>().deathCutscenePrefab = p.Cutscene;
             saw.Add<PredefinedSplat>().splatPosns = new[] { new Vector3(0.3f, 0), new Vector3(-0.3f, 0.2f) };
         });

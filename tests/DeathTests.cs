@@ -92,7 +92,10 @@ namespace Tests
             Assert.NotNull(Game.CurrentDeathScene);
             Assert.Equal("SawDeath", Game.CurrentDeathScene.animator.CurrentState);
             Assert.DoesNotContain("HUD", game.Report());
-            Assert.NotEmpty(Host.Find("Saw", false).GetComponentsInChildren<BloodSplat>(true));
+            var saw = Host.Find("Saw", false);
+            int stencil = saw.GetComponent<SpriteRenderer>().material.GetInt("_StencilVal");
+            Assert.True(stencil >= 2);
+            Assert.Contains(saw.GetComponentsInChildren<BloodSplat>(true), s => s.spriteRenderer.material.GetInt("_StencilVal") == stencil);
             game.Do("wait 1.5");
             Assert.NotNull(Game.CurrentDeathScene);
             Assert.Contains("screens: HUD", game.Do("wait 1.5"));
