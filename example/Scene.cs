@@ -189,22 +189,29 @@ namespace Example
             return select;
         }
 
+        /// <summary>A scrolling list of two choices, each with its stars and its lock.</summary>
+        static (UI_Scroll, Text[], GameObject[]) Choices(Transform t, MonoBehaviour select, string kind)
+        {
+            var scroll = Ui("Scroll", t).Add<UI_Scroll>();
+            scroll.buttonScroll = scroll.gameObject.Add<Image>();
+            var stars = new Text[2];
+            var locks = new GameObject[2];
+            for (int i = 0; i < 2; i++)
+            {
+                var button = Btn(scroll.transform, kind, select, "Btn" + kind, i);
+                stars[i] = Label(button.transform, kind + (i + 1) + "Stars");
+                locks[i] = Label(button.transform, kind + (i + 1) + "Lock", "locked").gameObject;
+            }
+            return (scroll, stars, locks);
+        }
+
         static Behaviour SeasonSelect(Transform c)
         {
             var screen = Ui("SeasonSelect", c, false);
             var t = screen.transform;
             var select = screen.Add<PNL_SeasonSelect>();
             Nav(screen, pencils: true, settings: true, back: true);
-            select.scroll = Ui("Scroll", t).Add<UI_Scroll>();
-            select.scroll.buttonScroll = select.scroll.gameObject.Add<Image>();
-            select.seasonStarTexts = new Text[2];
-            select.seasonLocks = new GameObject[2];
-            for (int i = 0; i < 2; i++)
-            {
-                var button = Btn(select.scroll.transform, "Season", select, "BtnSeason", i);
-                select.seasonStarTexts[i] = Label(button.transform, "Season" + (i + 1) + "Stars");
-                select.seasonLocks[i] = Label(button.transform, "Season" + (i + 1) + "Lock", "locked").gameObject;
-            }
+            (select.scroll, select.seasonStarTexts, select.seasonLocks) = Choices(t, select, "Season");
             select.anims = new[] { Anim(t, "SeasonAnim") };
             return select;
         }
@@ -215,16 +222,7 @@ namespace Example
             var t = screen.transform;
             var select = screen.Add<PNL_SketchbookSelect>();
             Nav(screen, pencils: true, back: true);
-            select.scroll = Ui("Scroll", t).Add<UI_Scroll>();
-            select.scroll.buttonScroll = select.scroll.gameObject.Add<Image>();
-            select.sketchbookStarTexts = new Text[2];
-            select.sketchbookLocks = new GameObject[2];
-            for (int i = 0; i < 2; i++)
-            {
-                var button = Btn(select.scroll.transform, "Sketchbook", select, "BtnSketchbook", i);
-                select.sketchbookStarTexts[i] = Label(button.transform, "Sketchbook" + (i + 1) + "Stars");
-                select.sketchbookLocks[i] = Label(button.transform, "Sketchbook" + (i + 1) + "Lock", "locked").gameObject;
-            }
+            (select.scroll, select.sketchbookStarTexts, select.sketchbookLocks) = Choices(t, select, "Sketchbook");
             select.unlockAnnouncement = Label(t, "SketchbookUnlocked", "New sketchbook unlocked!").gameObject;
             return select;
         }
