@@ -32,7 +32,8 @@ namespace Tests
         {
             var game = World.Start();
             game.Do("click TapToPlay", "wait 1");
-            Assert.Contains("popup: FreeHintsPopup", game.Do("click Hint"));
+            Assert.Contains("popup: FreeHintsPopup", game.Do("click Hint", "click Hint"));
+            Assert.Contains("popup: FreeHintsPopup", game.Do("click NoThanks"));
             var report = game.Do("click WatchVideo");
             Assert.DoesNotContain("popup", report);
             Assert.Contains("Hints=2", report);
