@@ -50,6 +50,11 @@ public class DrawingManager : MonoBehaviour
 
     Pencil StrokePencil => InPreviewMode ? PNL_PencilSelect.Inst.SelectedPencil : Game.Inst.CurrentPencilPrefab;
 
+    /// <summary>
+    /// The pencil's own line, or the default one for pencils without.
+    /// </summary>
+    public DrawnLine LinePrefab(Pencil pencil) => pencil.linePrefab ? pencil.linePrefab : defaultLinePrefab;
+
     void Awake()
     {
         Inst = this;
@@ -160,8 +165,7 @@ public class DrawingManager : MonoBehaviour
 
         if (!currentLine)
         {
-            Pencil pencil = StrokePencil;
-            currentLine = Pooling.Spawn((pencil.linePrefab ? pencil.linePrefab : defaultLinePrefab).gameObject).As<DrawnLine>().Init(linesDrawn++);
+            currentLine = Pooling.Spawn(LinePrefab(StrokePencil).gameObject).As<DrawnLine>().Init(linesDrawn++);
             LineInstances.Add(currentLine);
         }
 

@@ -20,7 +20,7 @@ public class PNL_PencilSelect : MonoBehaviour
     int selectedIndex;
 
     public Pencil SelectedPencil => DWTD4.Game.Inst.Pencils[selectedIndex];
-    public DrawnLine SelectedPencilLine => SelectedPencil.linePrefab ? SelectedPencil.linePrefab : DrawingManager.Inst.defaultLinePrefab;
+    public DrawnLine SelectedPencilLine => DrawingManager.Inst.LinePrefab(SelectedPencil);
 
     void Awake()
     {
