@@ -15,7 +15,7 @@ namespace Example
     public class Driver
     {
         public const string Help = "press|drag|release X Y, draw X1 Y1 X2 Y2 ..., click NAME [N], key KEY, wait SECONDS, frames N, " +
-                                   "hit A B [SPEED] [IMPULSE], leave A B, enter A B, exit A B, move A X Y, screen W H, remote, quit";
+                                   "hit A B [SPEED] [IMPULSE], leave A B, enter A B, exit A B, move A X Y, screen W H, remote, look, quit";
         int logShown;
 
         /// <summary>Builds and loads the main scene and runs its first frame.</summary>
@@ -97,6 +97,7 @@ namespace Example
                     Host.Step(1);
                     break;
                 case "remote": RemoteSettings.ForceUpdate(); Host.Step(1); break;
+                case "look": return Look();
                 case "quit": Quit(); return "bye\n";
                 default: return "unknown command; try: " + Help;
             }
@@ -131,6 +132,28 @@ namespace Example
                               $"balls={DrawingManager.Inst.BallInstances.Count} player={(Game.PlayerInstance ? Game.PlayerInstance.transform.position.ToString() : "none")}");
             foreach (var entry in Host.Log.Skip(logShown)) sb.AppendLine("log: " + entry);
             logShown = Host.Log.Count;
+            return sb.ToString();
+        }
+
+        /// <summary>The active objects of the level in play and the player, one line each.</summary>
+        public static string Look()
+        {
+            var level = Game.Inst.CurrentLevelSegment;
+            if (!level) return "no level in play\n";
+            var sb = new StringBuilder();
+            var objects = level.GetComponentsInChildren<Transform>().Select(t => t.gameObject).ToList();
+            if (Game.PlayerInstance) objects.Add(Game.PlayerInstance.gameObject);
+            foreach (var g in objects.Distinct())
+            {
+                var t = g.transform;
+                sb.Append($"{g.name.Replace("(Clone)", "")} {t.position}");
+                if (t.eulerAngles.z != 0) sb.Append($" rotation={t.eulerAngles.z:0.0}");
+                if (t.lossyScale.x < 0) sb.Append(" facing=left");
+                if (g.GetComponent<Rigidbody2D>() is Rigidbody2D rb)
+                    sb.Append($" body={rb.bodyType}{(rb.simulated ? "" : ",unsimulated")} velocity={rb.velocity}");
+                if (g.GetComponent<SpriteRenderer>() is SpriteRenderer sr && sr.sprite) sb.Append($" sprite={sr.sprite.name}");
+                sb.AppendLine();
+            }
             return sb.ToString();
         }
     }

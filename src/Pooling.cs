@@ -23,12 +23,11 @@ public static class Pooling
         PooledObject obj = pool.Find(p => !p.InUse);
         if (obj == null)
         {
-            GameObject instance = Object.Instantiate(prefab, parent);
-            obj = instance.GetComponent<PooledObject>() ?? instance.AddComponent<PooledObject>();
+            // Instantiated where it is active, so it has woken before OnSpawn.
+            obj = Object.Instantiate(prefab).GetComponent<PooledObject>();
             pool.Add(obj);
         }
-        else
-            obj.transform.SetParent(parent, false);
+        obj.transform.SetParent(parent, false);
 
         obj.OnSpawn(prefab);
 
@@ -49,7 +48,7 @@ public static class Pooling
     {
         if (!obj || !obj.InUse)
             return;
-        obj.OnRecycle();
         obj.gameObject.SetActive(false);
+        obj.OnRecycle();
     }
 }

@@ -46,6 +46,16 @@ namespace Tests
         }
 
         [Fact]
+        public void NewArtSpawnsUnderTheHiddenPlayerAfterALevelWasLeft()
+        {
+            var game = Started();
+            game.Do("click Restart", "click LevelButton 3", "wait 1", "draw -2 -3.5 2 -3.5");
+            Assert.StartsWith("TrainArt", Game.PlayerInstance.CurrentArt.name);
+            Assert.Equal(1, DrawingManager.Inst.LineInstances.Count);
+            World.NoErrors();
+        }
+
+        [Fact]
         public void HardLandingOnAPinnedLineKillsAndASoftOneDoesNot()
         {
             var game = World.Start();

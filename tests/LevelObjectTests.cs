@@ -130,6 +130,8 @@ namespace Tests
             Assert.Equal(1, gate.position.y, 2);
             game.Do("leave Button Player", "wait 1.7");
             Assert.Equal(-2, gate.position.y, 2);
+            game.Do("move Player -8 3", "draw 0.6 -3.3 1.4 -3.3", "hit Button Line 1 2", "wait 1.6", "click Erase", "press 1 -3.3", "release 1 -3.3", "wait 1.1");
+            Assert.Equal(-2, gate.position.y, 1);
         }
 
         [Fact]
