@@ -152,6 +152,8 @@ namespace Example
                 if (g.GetComponent<Rigidbody2D>() is Rigidbody2D rb)
                     sb.Append($" body={rb.bodyType}{(rb.simulated ? "" : ",unsimulated")} velocity={rb.velocity}");
                 if (g.GetComponent<SpriteRenderer>() is SpriteRenderer sr && sr.sprite) sb.Append($" sprite={sr.sprite.name}");
+                if (g.GetComponent<LineRenderer>() is LineRenderer lr && lr.positionCount > 1)
+                    sb.Append($" line={lr.GetPosition(0)}..{lr.GetPosition(lr.positionCount - 1)}");
                 sb.AppendLine();
             }
             return sb.ToString();

@@ -102,9 +102,9 @@ namespace Example
             windArea.affectedLayers = LayerMask.GetMask("Default");
             windArea.windForce = 100;
 
-            var rope = Go("Rope", t, 0, 4).Add<Rope>();
-            rope.startJoint = RopeEnd("RopeWeightA", t, -1, rope, new Vector2(-1, 0));
-            rope.endJoint = RopeEnd("RopeWeightB", t, 1, rope, new Vector2(1, 0));
+            var rope = Go("Rope", t).Add<Rope>();
+            rope.startJoint = RopeEnd("RopeWeightA", t, -1, rope, new Vector2(-1, 4));
+            rope.endJoint = RopeEnd("RopeWeightB", t, 1, rope, new Vector2(1, 4));
             rope.ropeWeight = 0.1f;
 
             var chainStart = Go("ChainStart", t, -6, 3).Body();

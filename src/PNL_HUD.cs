@@ -189,14 +189,15 @@ public class PNL_HUD : MonoBehaviour
         leadSlider.value = _leadPct;
 
         int starsEarned = Game.Inst.CurrentLevelSegment.CurrentStarsAwarded;
-        // Only transitions switch a marker off; a drop from 3 straight to 1 turns off only the
-        // 2-star marker here, and ResetLeadDisplay resyncs both.
+        // Only transitions switch a marker off; a drop from 3 straight to 1 turns off both.
         if (starsEarned != prevStars)
         {
             switch (starsEarned)
             {
                 case 1:
                     starMarkerAnim2.Play("Off", 0, 0);
+                    if (prevStars == 3)
+                        starMarkerAnim3.Play("Off", 0, 0);
                     break;
                 case 2:
                     starMarkerAnim3.Play("Off", 0, 0);

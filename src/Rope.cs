@@ -119,7 +119,7 @@ public class Rope : MonoBehaviour
 
         float forceDif = startForceMag - endForceMag;
         // The clamp keeps each joint from being pulled below its minimum distance in one step.
-        float secondaryJointExtrusion = Mathf.Clamp(forceDif * ropeWeight, (-startJoint.distance - startMinDist) / Time.deltaTime, (endJoint.distance - endMinDist) / Time.deltaTime);
+        float secondaryJointExtrusion = Mathf.Clamp(forceDif * ropeWeight, -(startJoint.distance - startMinDist) / Time.deltaTime, (endJoint.distance - endMinDist) / Time.deltaTime);
 
         // One joint grows by the same amount the other shrinks, so total rope length stays
         // constant.

@@ -56,7 +56,7 @@ namespace Tests
         public void StrokeStopsWhereTheLeadRunsOutAndSkipsUndrawables()
         {
             var game = InLevel();
-            Assert.Contains("Star2Marker:Off", game.Do("draw -8 -3 8 -3"));
+            Assert.Contains("Star3Marker:Off, Star2Marker:Off", game.Do("draw -8 -3 8 -3"));
             Assert.Equal(0, Game.LeadLeft, 2);
             Assert.Equal(12, DrawingManager.Inst.LineInstances[0].LeadUsed, 2);
 

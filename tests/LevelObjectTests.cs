@@ -174,6 +174,11 @@ namespace Tests
             game.Do("frames 2");
             Assert.True(start.distance > 3.5f);
             Assert.Equal(7, start.distance + end.distance, 3);
+            rope.startMinDist = 3;
+            start.reactionForce = Vector2.zero;
+            end.reactionForce = new Vector2(0, 1000);
+            game.Do("move RopeWeightA -1 2", "frames 1");
+            Assert.Equal(3, start.distance, 3);
         }
 
         [Fact]

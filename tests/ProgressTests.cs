@@ -56,8 +56,8 @@ namespace Tests
             Assert.Contains("Level 2", game.Report());
             Finish(game);
             Assert.True(Game.GameComplete);
-            Assert.Contains("screens: SeasonSelect", game.Do("click Continue"));
-            Assert.Equal(1, PNL_SeasonSelect.Inst.FocusedSeason);
+            Assert.Contains("screens: SeasonSelect", game.Do("click Continue", "wait 1"));
+            Assert.False(Game.Inst.CurrentLevelSegment);
         }
 
         [Fact]

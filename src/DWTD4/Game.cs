@@ -466,6 +466,7 @@ namespace DWTD4 {
 					PNL_Currency.Inst.starDisplay.SetActive(false);
 					PanelManager.Instance.SwitchToScreen(PanelID.HUD, PanelID.SeasonSelect);
 					PNL_SeasonSelect.Inst.NextSeason();
+					return;
 				}
 			
 				// A locked destination sends the player back to a selection screen instead of
