@@ -34,7 +34,8 @@ namespace Example
             Host.SceneObjects.FirstOrDefault(g => g.activeInHierarchy && (g.name == name || g.name == name + "(Clone)"))
             ?? throw new ArgumentException($"no active object named {name}");
 
-        static Collider2D ColliderOf(GameObject g) => g.GetComponent<Collider2D>() ?? g.GetComponentInChildren<Collider2D>();
+        static Collider2D ColliderOf(GameObject g) => g.GetComponent<Collider2D>() ?? g.GetComponentInChildren<Collider2D>()
+            ?? throw new ArgumentException($"{g.name} has no collider");
 
         static void Send(GameObject g, string message, object argument)
         {
@@ -135,13 +136,14 @@ namespace Example
             return sb.ToString();
         }
 
-        /// <summary>The active objects of the level in play and the player, one line each.</summary>
+        /// <summary>The active objects of the level in play, the drawn lines and balls and the player, one line each.</summary>
         public static string Look()
         {
             var level = Game.Inst.CurrentLevelSegment;
             if (!level) return "no level in play\n";
             var sb = new StringBuilder();
             var objects = level.GetComponentsInChildren<Transform>().Select(t => t.gameObject).ToList();
+            objects.AddRange(DrawingManager.Inst.LineInstances.Select(l => l.gameObject).Concat(DrawingManager.Inst.BallInstances.Select(b => b.gameObject)));
             if (Game.PlayerInstance) objects.Add(Game.PlayerInstance.gameObject);
             foreach (var g in objects.Distinct())
             {

@@ -86,6 +86,7 @@ namespace Example
             breakable.destructionPfx = p.Pfx;
 
             var bumper = Go("Bumper", t, 5, -3.4f);
+            bumper.transform.rotation = Quaternion.Euler(0, 0, 30);
             bumper.Box(1, 0.2f);
             bumper.Add<Bumper>();
 
@@ -121,6 +122,11 @@ namespace Example
             chain.startAnchoredObject = chainStart;
             chain.endAnchoredObject = chainEnd.Add<HingeJoint2D>();
             chain.verts = new[] { new Vector2(-6, 3), new Vector2(-4.5f, 2.5f), new Vector2(-3, 3) };
+            var chainOn = new UnityEvent();
+            chainOn.AddPersistentListener(chain, "SetActive", true);
+            level.events = new[] { new LevelSegment.EventSpec { delay = 0, unityEvent = chainOn } };
+            level.onReset = new UnityEvent();
+            level.onReset.AddPersistentListener(chain, "SetActive", false);
 
             var grabber = Go("Grabber", t, 3, 2);
             grabber.Box(1, 1, true);
@@ -144,6 +150,7 @@ namespace Example
         LevelSegment Machines() => Level("Level_Machines", Environment.Train, 5, (level, t) => {
             var projectileGo = Host.Prefab("Rocket");
             var projectile = projectileGo.Add<Projectile>();
+            projectileGo.Tagged("Untagged", "Ignore Raycast");
             projectile.rb = projectileGo.Body(RigidbodyType2D.Dynamic);
             projectile.collider = projectileGo.Add<CircleCollider2D>();
             projectile.detonatePfx = new[] { p.Pfx };
@@ -219,6 +226,7 @@ namespace Example
             area.onTrigger.AddPersistentListener(door, "Open");
             area.onReset = new UnityEvent();
             area.onReset.AddPersistentListener(trapDoor, "SetActive", true);
+            area.onReset.AddPersistentListener(trapDoor.GetComponent<Rigidbody2D>(), "set_isKinematic", true);
 
             var saw = Go("Saw", t, 0, 0).Tagged("Kill");
             saw.Add<CircleCollider2D>();

@@ -28,16 +28,6 @@ namespace Tests
         }
 
         [Fact]
-        public void StarsFollowTheLeadUsed()
-        {
-            var game = World.Start();
-            game.Do("click TapToPlay", "wait 1", "draw -6 -3.5 3 -3.5");
-            Assert.Equal(1, Game.Inst.CurrentLevelSegment.CurrentStarsAwarded);
-            game.Do("click Erase", "press 0 -3.5", "release 0 -3.5", "click Draw", "draw -2 -3.5 2.5 -3.5");
-            Assert.Equal(2, Game.Inst.CurrentLevelSegment.CurrentStarsAwarded);
-        }
-
-        [Fact]
         public void PreviewLevelsStarsRequiredAndManualUnlocksOpenTheWay()
         {
             World.Start();

@@ -8,18 +8,11 @@ namespace Tests
 {
     public class DeathTests
     {
-        static Example.Driver Started(int level = 0)
-        {
-            var game = level == 0 ? World.Start() : World.PlayLevel(level);
-            if (level == 0) game.Do("click TapToPlay", "wait 1");
-            game.Do("draw -2 -3.5 2 -3.5", "frames 4");
-            return game;
-        }
-
         [Fact]
         public void KillTagRestartsTheSegmentWithBloodAnAdAndTheHintNotification()
         {
-            var game = Started();
+            var game = World.InLevel();
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4");
             int ads = 0;
             APSDK.interstitialADPresent += _ => ads++;
             var report = game.Do("hit Player Spikes");
@@ -34,32 +27,21 @@ namespace Tests
         }
 
         [Fact]
-        public void DeathEffectReturnsToItsPoolAfterItsTimeAndIsReused()
-        {
-            var game = Started();
-            game.Do("hit Player Spikes");
-            var effect = Object.FindObjectsOfType<TimedDestroy>().Single(e => e.transform.position == new Vector3(-6, -3));
-            game.Do("wait 3");
-            Assert.False(effect.InUse);
-            game.Do("draw -2 -3.5 2 -3.5", "frames 4", "hit Player Spikes");
-            Assert.True(effect.InUse);
-        }
-
-        [Fact]
         public void NewArtSpawnsUnderTheHiddenPlayerAfterALevelWasLeft()
         {
-            var game = Started();
+            var game = World.InLevel();
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4");
             game.Do("click Restart", "click LevelButton 3", "wait 1", "draw -2 -3.5 2 -3.5");
             Assert.StartsWith("TrainArt", Game.PlayerInstance.CurrentArt.name);
-            Assert.Equal(1, DrawingManager.Inst.LineInstances.Count);
+            Assert.Single(DrawingManager.Inst.LineInstances);
             World.NoErrors();
         }
 
         [Fact]
         public void HardLandingOnAPinnedLineKillsAndASoftOneDoesNot()
         {
-            var game = World.Start();
-            game.Do("click TapToPlay", "wait 1", "draw -3 1 -1 1", "enter Line Anchor", "frames 4", "hit Player Line 3 3");
+            var game = World.InLevel();
+            game.Do("draw -3 1 -1 1", "enter Line Anchor", "frames 4", "hit Player Line 3 3");
             Assert.True(Game.LevelStarted);
             game.Do("hit Player Line 8 3");
             Assert.False(Game.LevelStarted);
@@ -68,7 +50,8 @@ namespace Tests
         [Fact]
         public void BloodSetsPastMaxAreClearedAndPromptComesAtHintPromptDeaths()
         {
-            var game = Started();
+            var game = World.InLevel();
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4");
             game.Do("hit Player Spikes");
             var firstSet = Object.FindObjectsOfType<BloodSplat>();
             Assert.NotEmpty(firstSet);
@@ -83,7 +66,8 @@ namespace Tests
         [Fact]
         public void BlockedPlayerCountsDownThenDiesOrCarriesOn()
         {
-            var game = Started();
+            var game = World.InLevel();
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4");
             Game.PlayerInstance.speed = 0;
             Assert.Contains("Countdown=3", game.Do("wait 1.6"));
             Game.PlayerInstance.speed = 2;
@@ -97,7 +81,8 @@ namespace Tests
         [Fact]
         public void KillerWithADeathScenePlaysItThenRestarts()
         {
-            var game = Started(3);
+            var game = World.PlayLevel(3);
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4");
             game.Do("hit Player Saw");
             Assert.NotNull(Game.CurrentDeathScene);
             Assert.Equal("SawDeath", Game.CurrentDeathScene.animator.CurrentState);

@@ -6,17 +6,10 @@ namespace Tests
 {
     public class DrawingTests
     {
-        static Example.Driver InLevel()
-        {
-            var game = World.Start();
-            game.Do("click TapToPlay", "wait 1");
-            return game;
-        }
-
         [Fact]
         public void StrokeSpendsLeadAndBuildsAPhysicalLine()
         {
-            var game = InLevel();
+            var game = World.InLevel();
             var report = game.Do("draw -2 -3.5 3 -3.5");
             var line = DrawingManager.Inst.LineInstances[0];
             Assert.Equal(5, line.LeadUsed, 2);
@@ -37,12 +30,12 @@ namespace Tests
         [Fact]
         public void LinesTakeTheirPencilsColoursDecalsAndParticles()
         {
-            var game = InLevel();
+            var game = World.InLevel();
             game.Do("draw -2 -3.5 0 -3.5");
             Assert.Equal(0.5f, DrawingManager.Inst.LineInstances[0].lineRenderers[0].colorGradient.Evaluate(0).r, 2);
 
-            game = World.Start(World.Prefs(("CurrentPencilId", (int)LocIDs.Red_Pencil), ("UnlockedRed_Pencil", 1)));
-            game.Do("click TapToPlay", "wait 1", "draw -2 -3.5 0 -3.5", "frames 2");
+            game = World.InLevel(("CurrentPencilId", (int)LocIDs.Red_Pencil), ("UnlockedRed_Pencil", 1));
+            game.Do("draw -2 -3.5 0 -3.5", "frames 2");
             var line = DrawingManager.Inst.LineInstances[0];
             Assert.Equal(0.15f, line.lineRenderers[0].startWidth);
             Assert.Equal(6, line.GetComponentsInChildren<LineDecal>().Length);
@@ -55,12 +48,12 @@ namespace Tests
         [Fact]
         public void StrokeStopsWhereTheLeadRunsOutAndSkipsUndrawables()
         {
-            var game = InLevel();
+            var game = World.InLevel();
             Assert.Contains("Star3Marker:Off, Star2Marker:Off", game.Do("draw -8 -3 8 -3"));
             Assert.Equal(0, Game.LeadLeft, 2);
             Assert.Equal(12, DrawingManager.Inst.LineInstances[0].LeadUsed, 2);
 
-            game = InLevel();
+            game = World.InLevel();
             game.Do("draw 0 2 0.5 2");
             Assert.Empty(DrawingManager.Inst.LineInstances);
             Assert.Equal(12, Game.LeadLeft, 2);
@@ -69,7 +62,7 @@ namespace Tests
         [Fact]
         public void LineDroppedOnABodyFlashesAndIsRefunded()
         {
-            var game = InLevel();
+            var game = World.InLevel();
             game.Do("draw -7 -3 -5 -3", "enter Line Player");
             var line = Object.FindObjectOfType<DrawnLine>();
             Assert.Empty(DrawingManager.Inst.LineInstances);
@@ -83,7 +76,7 @@ namespace Tests
         [Fact]
         public void LineTouchingAnAnchorIsPinned()
         {
-            var game = InLevel();
+            var game = World.InLevel();
             game.Do("draw -3 1 -1 1", "enter Line Anchor");
             Assert.Equal(RigidbodyType2D.Static, DrawingManager.Inst.LineInstances[0].rigidbody.bodyType);
         }
@@ -91,13 +84,13 @@ namespace Tests
         [Fact]
         public void PressHeldInPlaceDrawsABallAndATapDrawsNothing()
         {
-            var game = InLevel();
+            var game = World.InLevel();
             game.Do("press 0 -2", "wait 1", "release 0 -2");
             var ball = Assert.Single(DrawingManager.Inst.BallInstances);
             Assert.True(ball.Radius > 0);
             Assert.Equal(12 - ball.Weight, Game.LeadLeft, 0.01);
 
-            game = InLevel();
+            game = World.InLevel();
             game.Do("press 0 -2", "release 0 -2");
             Assert.Empty(DrawingManager.Inst.BallInstances);
             Assert.Equal(12, Game.LeadLeft, 2);
@@ -106,7 +99,7 @@ namespace Tests
         [Fact]
         public void EraserRemovesALineAndRefundsItsLead()
         {
-            var game = InLevel();
+            var game = World.InLevel();
             game.Do("draw -2 -3.5 2 -3.5", "frames 4", "draw -2 0 -1 0", "click Erase", "press -1.5 0", "release -1.5 0");
             Assert.Single(DrawingManager.Inst.LineInstances);
             Assert.Equal(8, Game.LeadLeft, 2);

@@ -9,8 +9,8 @@ namespace Tests
         [Fact]
         public void FirstLevelPlaysThroughToTheNext()
         {
-            var game = World.Start();
-            game.Do("click TapToPlay", "wait 1", "draw -2 -3.5 0 -3.5 2 -3.5", "wait 1");
+            var game = World.InLevel();
+            game.Do("draw -2 -3.5 0 -3.5 2 -3.5", "wait 1");
             Assert.True(Game.LevelStarted);
             var report = game.Do("enter Goal Player");
             Assert.Contains("screens: EOR", report);

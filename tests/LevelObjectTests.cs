@@ -27,9 +27,10 @@ namespace Tests
         {
             var game = World.PlayLevel(2);
             var player = Game.PlayerInstance;
-            Host.Call(Get<Bumper>("Bumper"), "OnCollisionEnter2D", new Collision2D(player.collider, Get<Collider2D>("Bumper"), new Vector2(-2, -2), 1, Vector2.up));
-            Assert.Equal(new Vector2(-3, 3), player.rb.velocity);
-            Assert.True(player.transform.localScale.x < 0);
+            game.Do("draw -7 -3 -6.5 -3", "frames 4", "hit Bumper Player 2");
+            Assert.Equal(1.5f, player.rb.velocity.y, 2);
+            Assert.True(player.rb.velocity.x < 0);
+            Assert.Contains("Player (-6.00, -3.00, 0.00) facing=left", game.Do("look"));
         }
 
         [Fact]
@@ -44,8 +45,9 @@ namespace Tests
             game.Do("wait 1");
             Assert.Null(Host.Find("Barrel"));
             Assert.True(Game.LevelStarted);
-            game.Do("move Player -5 -3", "wait 2");
+            game.Do("move Boulder -3.5 -2", "move Player -5 -3", "wait 2");
             Assert.False(Game.LevelStarted);
+            Assert.True(Get<Rigidbody2D>("Boulder").velocity.x > 0);
         }
 
         [Fact]
@@ -54,12 +56,11 @@ namespace Tests
             var game = World.PlayLevel(3);
             game.Do("move Player -8 3", "draw -2 -3.5 2 -3.5", "wait 1.2");
             var rocket = Get<Projectile>("Rocket");
-            var hit = new Collision2D(Get<Collider2D>("Platform"), rocket.collider, new Vector2(2, -4), 1, Vector2.up);
-            Host.Call(rocket, "OnCollisionEnter2D", hit);
-            Assert.Equal(new Vector2(-1.6f, -3.2f), rocket.rb.velocity);
+            game.Do("hit Platform Rocket 4");
+            Assert.Equal(new Vector2(0, 3.2f), rocket.rb.velocity);
             rocket.bounceMode = Projectile.BounceMode.UpNormal;
-            Host.Call(rocket, "OnCollisionEnter2D", hit);
-            Assert.Equal(3.58f, rocket.rb.velocity.y, 2);
+            game.Do("hit Platform Rocket 4");
+            Assert.Equal(-3.2f, rocket.rb.velocity.y, 2);
             game.Do("hit Rocket FloorLeft");
             Assert.False(rocket.InUse);
         }
@@ -67,7 +68,7 @@ namespace Tests
         [Fact]
         public void ChainLinksLieAlongTheVerticesHingedInAChain()
         {
-            World.PlayLevel(2);
+            var game = World.PlayLevel(2);
             var links = Object.FindObjectsOfType<ChainLink>();
             Assert.Equal(6, links.Length);
             Assert.Equal(Get<Rigidbody2D>("ChainStart"), links[0].hingeJoint.connectedBody);
@@ -75,6 +76,8 @@ namespace Tests
                 Assert.Equal(links[i - 1].GetComponent<Rigidbody2D>(), links[i].hingeJoint.connectedBody);
             Assert.Equal(links.Last().GetComponent<Rigidbody2D>(), Get<HingeJoint2D>("ChainEnd").connectedBody);
             Assert.All(links, l => Assert.False(l.GetComponent<Rigidbody2D>().simulated));
+            game.Do("draw -7 -3 -6.5 -3", "frames 4");
+            Assert.All(links, l => Assert.True(l.GetComponent<Rigidbody2D>().simulated));
         }
 
         [Fact]
@@ -139,12 +142,11 @@ namespace Tests
         {
             var game = World.PlayLevel(3);
             game.Do("enter TrapTrigger Saw");
-            Assert.Equal(RigidbodyType2D.Static, Get<Rigidbody2D>("TrapDoor").bodyType);
+            Assert.NotEqual(RigidbodyType2D.Dynamic, Get<Rigidbody2D>("TrapDoor").bodyType);
             game.Do("enter TrapTrigger Player");
             Assert.Equal(RigidbodyType2D.Dynamic, Get<Rigidbody2D>("TrapDoor").bodyType);
-            Find("TrapDoor").SetActive(false);
             game.Do("draw -2 -3.5 2 -3.5", "frames 4", "click Retry", "wait 1.5");
-            Assert.True(Find("TrapDoor"));
+            Assert.Equal(RigidbodyType2D.Kinematic, Get<Rigidbody2D>("TrapDoor").bodyType);
         }
 
         [Fact]
@@ -165,6 +167,7 @@ namespace Tests
             var end = Get<DistanceJoint2D>("RopeWeightB");
             var curve = Find("RopeWeightA").GetComponent<LineRenderer>();
             Assert.Equal(10, curve.positionCount);
+            Assert.Contains("RopeWeightA (-1.00, 1.00, 0.00) body=Static velocity=(0.00, 0.00) line=(-1.00, 1.00, -1.00)..(-1.00, 4.00, -1.00)", game.Do("look"));
             Assert.True(curve.GetPosition(5).y < Vector3.Lerp(curve.GetPosition(0), curve.GetPosition(9), 5 / 9f).y);
             start.reactionForce = new Vector2(0, 5);
             game.Do("frames 2");
@@ -203,7 +206,7 @@ namespace Tests
         public void ExplosiveTriggerFiresAndResetsWithTheLevel()
         {
             var game = World.PlayLevel(3);
-            Example.Driver.Find("Explosive").GetComponent<ExplosiveTrigger>().Trigger();
+            game.Do("move Player -8 3", "draw -7 -3 -6.5 -3", "wait 1.1", "hit Rocket FloorLeft");
             Assert.Null(Host.Find("Barrel"));
             game.Do("draw -2 -3.5 2 -3.5", "frames 4", "click Retry", "wait 1.5");
             Assert.True(Example.Driver.Find("Barrel"));

@@ -13,8 +13,7 @@ namespace Tests
         [Fact]
         public void CoinsPayOnlyABetterRatingAndRatingsNeverDrop()
         {
-            var game = World.Start();
-            game.Do("click TapToPlay", "wait 1");
+            var game = World.InLevel();
             var report = Finish(game, "draw -4 -3.5 3 -3.5");
             Assert.Contains("Coins=100", report);
             Assert.Contains("Star2=*", report);
@@ -34,14 +33,12 @@ namespace Tests
         [Fact]
         public void ContinueGoesToTheNextLevelOrToSelectionWhenLocked()
         {
-            var game = World.Start(World.Prefs(World.Rated(6, 1)));
-            game.Do("click TapToPlay", "wait 1");
+            var game = World.InLevel(World.Rated(6, 1));
             Assert.Contains("LevelLabel=Level 7", game.Report());
             Finish(game, "draw -6 -3.5 3.5 -3.5");
             Assert.Contains("screens: SketchbookSelect", game.Do("click Continue"));
 
-            game = World.Start(World.Prefs(World.Rated(6, 2)));
-            game.Do("click TapToPlay", "wait 1");
+            game = World.InLevel(World.Rated(6, 2));
             Finish(game);
             Assert.Contains("LevelLabel=Level 8", game.Do("click Continue", "wait 1"));
             Assert.Equal(1, Game.Inst.CurrentSketchbookIndex);
@@ -51,8 +48,7 @@ namespace Tests
         public void AfterTheLastLevelSeasonSelectShows()
         {
             var rated = World.Rated(7).Concat(new (string, object)[] { ("StarRating_0_1_0", 3), ("StarRating_0_1_1", 3), ("StarRating_1_0_0", 3) });
-            var game = World.Start(World.Prefs(rated.ToArray()));
-            game.Do("click TapToPlay", "wait 1");
+            var game = World.InLevel(rated.ToArray());
             Assert.Contains("Level 2", game.Report());
             Finish(game);
             Assert.True(Game.GameComplete);

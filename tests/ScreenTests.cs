@@ -10,8 +10,8 @@ namespace Tests
         [Fact]
         public void LeavingALevelShowsTheCurrentPageOfTheLevelList()
         {
-            var game = World.Start(World.Prefs(World.Rated(6)));
-            game.Do("click TapToPlay", "wait 1", "draw -2 -3.5 0 -3.5");
+            var game = World.InLevel(World.Rated(6));
+            game.Do("draw -2 -3.5 0 -3.5");
             var report = game.Do("click Restart");
             Assert.Contains("screens: LevelSelect", report);
             Assert.Contains("Number=7", report);
@@ -23,8 +23,8 @@ namespace Tests
         [Fact]
         public void LevelListPagesShowStarsAndLocksAndPlayALevel()
         {
-            var game = World.Start(World.Prefs(("StarRating_0_0_0", 2)));
-            var report = game.Do("click TapToPlay", "wait 1", "click Restart");
+            var game = World.InLevel(("StarRating_0_0_0", 2));
+            var report = game.Do("click Restart");
             Assert.Contains("Number=1, Star1=*, Star2=*, Number=2", report);
             Assert.Contains("Number=4, Lock=locked", report);
             Assert.Contains("Number=7", game.Do("click PageRight"));
@@ -41,8 +41,8 @@ namespace Tests
         [Fact]
         public void RewardVideoUnlocksTheSketchbook()
         {
-            var game = World.Start();
-            game.Do("click TapToPlay", "wait 1", "click Restart");
+            var game = World.InLevel();
+            game.Do("click Restart");
             var report = game.Do("click UnlockSketchbook");
             Assert.DoesNotContain("Lock=locked", report);
             Assert.DoesNotContain("UnlockSketchbook", report);
@@ -52,8 +52,8 @@ namespace Tests
         [Fact]
         public void SeasonAndSketchbookChoiceFollowsStarsAndAnnouncesUnlocksOnce()
         {
-            var game = World.Start(World.Prefs(World.Rated(7)));
-            game.Do("click TapToPlay", "wait 1", "click Restart", "click Back");
+            var game = World.InLevel(World.Rated(7));
+            game.Do("click Restart", "click Back");
             Assert.Contains("SketchbookUnlocked=", game.Report());
             Assert.Contains("Sketchbook1Stars=21/0, Sketchbook2Stars=0/15", game.Report());
             game.Do("click Back");
@@ -66,8 +66,8 @@ namespace Tests
         [Fact]
         public void LockedSeasonOffersAPurchaseThatBillingRefuses()
         {
-            var game = World.Start();
-            game.Do("click TapToPlay", "wait 1", "click Restart", "click Back", "click Back");
+            var game = World.InLevel();
+            game.Do("click Restart", "click Back", "click Back");
             Assert.Contains("popup: SeasonUnlockPopup", game.Do("click Season 2"));
             Assert.Contains("popup: SeasonUnlockPopup", game.Do("click BuySeason"));
             Assert.False(Game.Inst.seasonDefinitions[1].Unlocked);
@@ -105,13 +105,13 @@ namespace Tests
             game.Do("click Yes");
             Assert.True(Application.QuitRequested);
 
-            game = World.Start();
-            game.Do("click TapToPlay", "wait 1", "draw -2 -3.5 2 -3.5", "frames 4", "enter Goal Player");
+            game = World.InLevel();
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4", "enter Goal Player");
             Assert.Contains("screens: LevelSelect", game.Do("key Escape"));
             Assert.Null(Game.Inst.CurrentLevelSegment);
 
-            game = World.Start(World.Prefs(World.Rated(5)));
-            game.Do("click TapToPlay", "wait 1", "draw -2 -3.5 2 -3.5", "frames 4", "enter Goal Player", "click Jackpot");
+            game = World.InLevel(World.Rated(5));
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4", "enter Goal Player", "click Jackpot");
             Assert.Contains("screens: EOR\n", game.Do("key Escape"));
         }
     }

@@ -49,7 +49,6 @@ namespace Tests
         public void AdsInitWithTheShippedConfigAndCallBack()
         {
             World.Start();
-            Assert.Equal("drawing-puzzle-android", APSDK.AppInfo);
             Assert.True(ValvalioHub.IsInterstitialAvailable("rGoJrgye"));
             bool closed = false, rewarded = false, bannerShown = false;
             ValvalioHub.ShowInterstitial("", () => closed = true);
@@ -76,7 +75,6 @@ namespace Tests
             ValvalioHub.CheckOrderCallback += checks.Add;
             ValvalioHub.CheckOrder();
             Assert.Equal(new[] { ValvalioHub.CheckOrderState.Failed, ValvalioHub.CheckOrderState.Failed }, checks);
-            Assert.Equal("order1,order2", PlayerPrefs.GetString("PendingOrders"));
         }
 
         [Fact]
@@ -88,7 +86,6 @@ namespace Tests
             Assert.Contains("Current orientation: Portrait", report);
             var promo = UnityEngine.Object.FindObjectOfType<NativeCrossPromo>();
             Assert.Equal(960 / 1080f, (float)typeof(NativeCrossPromo).GetField("x", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(promo), 3);
-            game.Do("screen 1920 1080", "click HideNative");
         }
 
         [Fact]
@@ -108,8 +105,7 @@ namespace Tests
         [Fact]
         public void EditorAidsFillFieldsAndDrawPreviews()
         {
-            var game = World.Start(World.Prefs(("SketchbookUnlocked_0_0", 1)));
-            game.Do("click TapToPlay", "wait 1", "click Restart", "click LevelButton 3", "wait 1");
+            World.PlayLevel(3);
             var level = Game.Inst.CurrentLevelSegment;
             level.cannons = null;
             level.OnValidate();

@@ -11,8 +11,7 @@ namespace Tests
         [Fact]
         public void HintSpendsOneAndAPencilTracesTheHintLinesAgainAndAgain()
         {
-            var game = World.Start(World.Prefs(("HintsAvailable", 2)));
-            game.Do("click TapToPlay", "wait 1");
+            var game = World.InLevel(("HintsAvailable", 2));
             Assert.Contains("Hints=1", game.Do("click Hint", "frames 2"));
             var level = Game.Inst.CurrentLevelSegment;
             Assert.True(level.HintEnabled);
@@ -30,8 +29,7 @@ namespace Tests
         [Fact]
         public void NoHintsLeftOffersAVideoForFreeHints()
         {
-            var game = World.Start();
-            game.Do("click TapToPlay", "wait 1");
+            var game = World.InLevel();
             Assert.Contains("popup: FreeHintsPopup", game.Do("click Hint", "click Hint"));
             Assert.Contains("popup: FreeHintsPopup", game.Do("click NoThanks"));
             var report = game.Do("click WatchVideo");
@@ -82,17 +80,10 @@ namespace Tests
 {
     public class RewardTests
     {
-        static Example.Driver AtEndOfRun(params (string, object)[] prefs)
-        {
-            var game = World.Start(World.Prefs(World.Rated(5).Concat(prefs).ToArray()));
-            game.Do("click TapToPlay", "wait 1");
-            return game;
-        }
-
         [Fact]
         public void JackpotVideoSpinsAMultiplierPaidOnClose()
         {
-            var game = AtEndOfRun();
+            var game = World.InLevel(World.Rated(5));
             var report = game.Do("draw -2 -3.5 2 -3.5", "frames 4", "enter Goal Player");
             Assert.Contains("Jackpot", report);
             Assert.Contains("CoinsCollected=200", game.Do("click Jackpot"));
@@ -107,7 +98,7 @@ namespace Tests
         [Fact]
         public void FirstRespinDropsTheFirstMultiplier()
         {
-            var game = AtEndOfRun();
+            var game = World.InLevel(World.Rated(5));
             game.Do("draw -2 -3.5 2 -3.5", "frames 4", "enter Goal Player", "click Jackpot", "click Spin");
             for (int i = 0; i < 12; i++)
                 Assert.DoesNotContain("CoinsWon=400", game.Do("click Respin"));
@@ -116,7 +107,7 @@ namespace Tests
         [Fact]
         public void TicketTakenInALevelGivesACardThatPaysWhenRevealed()
         {
-            var game = AtEndOfRun(("ScratchieProgress", 3), ("TotalCoins", 10));
+            var game = World.InLevel(World.Rated(5).Concat(new (string, object)[] { ("ScratchieProgress", 3), ("TotalCoins", 10) }).ToArray());
             Assert.True(Example.Driver.Find("ScratchTicket"));
             var report = game.Do("enter ScratchTicket Player", "wait 0.5");
             Assert.Contains("ScratchTicketShown", string.Join(" ", Object.FindObjectsOfType<Transform>().Select(t => t.name)));

@@ -65,11 +65,19 @@ namespace Tests
             }
         }
 
+        /// <summary>A new game with the given saved progress, in its current level after Tap to play.</summary>
+        public static Driver InLevel(params (string key, object value)[] prefs)
+        {
+            var game = Start(Prefs(prefs));
+            game.Do("click TapToPlay", "wait 1");
+            return game;
+        }
+
         /// <summary>Plays the nth level of the first sketchbook, unlocked by hand.</summary>
         public static Driver PlayLevel(int n)
         {
-            var game = Start(Prefs(("SketchbookUnlocked_0_0", 1)));
-            game.Do("click TapToPlay", "wait 1", "click Restart", $"click LevelButton {n}", "wait 1");
+            var game = InLevel(("SketchbookUnlocked_0_0", 1));
+            game.Do("click Restart", $"click LevelButton {n}", "wait 1");
             return game;
         }
 
@@ -80,8 +88,6 @@ namespace Tests
             foreach (var line in lines) report = driver.Run(line);
             return report;
         }
-
-        public static T Get<T>(string name) where T : Component => Driver.Find(name).GetComponent<T>();
 
         public static void NoErrors() =>
             Assert.DoesNotContain(Host.Log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
