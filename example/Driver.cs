@@ -124,7 +124,8 @@ namespace Example
             var texts = panels.SelectMany(p => p.GetComponentsInChildren<Text>()).Where(t => t.enabled && t.text != "").Select(t => $"{t.name}={t.text}");
             sb.AppendLine("texts: " + string.Join(", ", texts));
             var values = panels.SelectMany(p => p.GetComponentsInChildren<Slider>()).Select(s => $"{s.name}={s.value:0.00}")
-                .Concat(panels.SelectMany(p => p.GetComponentsInChildren<Animator>()).Where(x => x.CurrentState != "").Select(x => $"{x.name}:{x.CurrentState}"));
+                .Concat(panels.SelectMany(p => p.GetComponentsInChildren<Animator>()).Where(x => x.CurrentState != "" || !x.enabled)
+                    .Select(x => $"{x.name}:{(x.enabled ? x.CurrentState : "stopped")}"));
             sb.AppendLine("shows: " + string.Join(", ", values));
             sb.AppendLine("buttons: " + string.Join(" ", panels.SelectMany(p => p.GetComponentsInChildren<Button>()).Select(b => b.name.Replace("(Clone)", ""))));
             var level = Game.Inst.CurrentLevelSegment;

@@ -67,6 +67,11 @@ namespace Example
             BackTo(screens, panels, PanelID.LevelSelect, PanelID.SketchbookSelect);
             BackTo(screens, panels, PanelID.SketchbookSelect, PanelID.SeasonSelect);
             BackTo(screens, panels, PanelID.SeasonSelect, PanelID.MainMenu);
+            // Settings open over season select: back closes them and sets its animations going again.
+            var settings = (NavMenuPanel)screens[(int)PanelID.Settings];
+            settings.overrideBackButton = settings.usePrevNavPanelOnBack = true;
+            settings.backButtonEvent.AddPersistentListener(panels, "DisableScreen", PanelID.Settings);
+            settings.backButtonEvent.AddPersistentListener(screens[(int)PanelID.SeasonSelect], "ToggleAnims", true);
             panels.popupController = Popups(c);
 
             var fader = Ui("Fader", c).Add<Fader>();
@@ -119,7 +124,7 @@ namespace Example
         {
             var screen = Ui("MainMenu", c);
             var menu = screen.Add<PNL_MainMenu>();
-            Nav(screen, pencils: true, settings: true);
+            Nav(screen, pencils: true);
             Label(screen.transform, "Title", "Draw the way");
             Btn(screen.transform, "TapToPlay", menu, "BtnTapToPlay");
             return menu;
@@ -170,7 +175,6 @@ namespace Example
             eor.winAnimParent = t;
             eor.anims = new[] { Anim(t, "CharacterAnim") };
             Btn(t, "Continue", eor, "BtnContinue");
-            Btn(t, "Levels", eor, "BtnLevels");
             return eor;
         }
 
@@ -189,7 +193,7 @@ namespace Example
             return select;
         }
 
-        /// <summary>A scrolling list of two choices, each with its stars and its lock.</summary>
+        /// <summary>A scrolling list of two choices, each slot its stars holding its button and lock.</summary>
         static (UI_Scroll, Text[], GameObject[]) Choices(Transform t, MonoBehaviour select, string kind)
         {
             var scroll = Ui("Scroll", t).Add<UI_Scroll>();
@@ -198,8 +202,8 @@ namespace Example
             var locks = new GameObject[2];
             for (int i = 0; i < 2; i++)
             {
-                var button = Btn(scroll.transform, kind, select, "Btn" + kind, i);
-                stars[i] = Label(button.transform, kind + (i + 1) + "Stars");
+                stars[i] = Label(scroll.transform, kind + (i + 1) + "Stars");
+                var button = Btn(stars[i].transform, kind, select, "Btn" + kind, i);
                 locks[i] = Label(button.transform, kind + (i + 1) + "Lock", "locked").gameObject;
             }
             return (scroll, stars, locks);
@@ -238,7 +242,6 @@ namespace Example
             select.pencilImage = Ui("PencilImage", t).Add<Image>();
             select.buyButton = Btn(t, "Buy", select, "BtnBuy").gameObject;
             select.adButton = Btn(t, "WatchAd", select, "BtnWatchAd").gameObject;
-            select.iapButton = Btn(t, "BuyForMoney", select, "BtnIap").gameObject;
             select.chooseButton = Btn(t, "Choose", select, "BtnChoose").gameObject;
             Btn(t, "Next", select, "BtnNext");
             Btn(t, "Previous", select, "BtnPrevious");
@@ -257,6 +260,9 @@ namespace Example
                 new PNL_Jackpot.MultiplierSpec { multiplier = 5, probability = 0.2f, wheelRotations = new[] { 270f } },
             };
             jackpot.anim = screen.Add<Animator>();
+            jackpot.anim.triggerStates["Spin"] = "Spin";
+            jackpot.anim.clipLengths["Spin"] = 2;
+            jackpot.anim.events.Add(("Spin", 2, "ShowSpin"));
             jackpot.spinTransform = Ui("Wheel", t).transform;
             jackpot.coinsCollectedText = Label(t, "CoinsCollected");
             jackpot.coinsWonText = Label(t, "CoinsWon");

@@ -35,6 +35,7 @@ public class PNL_EOR : MonoBehaviour
     void OnDisable()
     {
         Active = false;
+        PanelManager.Instance.DisableScreen(PanelID.Scratchie);
     }
 
     /// <summary>
@@ -59,12 +60,8 @@ public class PNL_EOR : MonoBehaviour
         jackpotButton.SetActive(coins > 0 && Game.TotalStars >= RemoteSync.JackpotStarsRequired);
         ToggleAnims(true);
 
-        if (won)
-        {
-            AudioController.Play(art.winAudioId);
-            if (art.winAnim)
-                Pooling.Spawn(art.winAnim.gameObject, winAnimParent).Destroy(3);
-        }
+        AudioController.Play(art.winAudioId);
+        Pooling.Spawn(art.winAnim.gameObject, winAnimParent).Destroy(3);
 
         if (Game.ScratchieTicketCollected)
             PanelManager.Instance.EnableScreen(PanelID.Scratchie);
@@ -100,20 +97,12 @@ public class PNL_EOR : MonoBehaviour
         Game.Inst.SegmentTransition(true, false, true);
     }
 
-    public void BtnLevels()
-    {
-        PanelManager.Instance.SwitchToScreen(PanelID.EOR, PanelID.LevelSelect);
-        RemoveCurrentLevel(true);
-    }
-
     /// <summary>
     /// Leaves the level for the level list, which shows the current level's page when showCurrentPage.
     /// </summary>
     public void RemoveCurrentLevel(bool showCurrentPage)
     {
         Game.Inst.RemoveCurrentLevel();
-        PanelManager.Instance.EnableScreen(PanelID.Nav);
-        PanelManager.Instance.EnableScreen(PanelID.Currency);
         if (showCurrentPage)
             PNL_LevelSelect.Inst.GoToCurrent();
     }

@@ -1,3 +1,4 @@
+using DWTD4;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -14,12 +15,11 @@ public class PNL_PencilSelect : MonoBehaviour
     public Image pencilImage;
     public GameObject buyButton;
     public GameObject adButton;
-    public GameObject iapButton;
     public GameObject chooseButton;
 
     int selectedIndex;
 
-    public Pencil SelectedPencil => DWTD4.Game.Inst.Pencils[selectedIndex];
+    public Pencil SelectedPencil => Game.Inst.Pencils[selectedIndex];
     public DrawnLine SelectedPencilLine => DrawingManager.Inst.LinePrefab(SelectedPencil);
 
     void Awake()
@@ -29,7 +29,7 @@ public class PNL_PencilSelect : MonoBehaviour
 
     void OnEnable()
     {
-        selectedIndex = DWTD4.Game.Inst.CurrentPencilIndex;
+        selectedIndex = Game.Inst.CurrentPencilIndex;
         DrawingManager.InPreviewMode = true;
         DrawingManager.Inst.enabled = true;
         UpdatePencil();
@@ -41,19 +41,23 @@ public class PNL_PencilSelect : MonoBehaviour
         DrawingManager.Inst.DestroyLines();
         DrawingManager.InPreviewMode = false;
         DrawingManager.Inst.enabled = false;
-        DrawingManager.Inst.SpawnPencil(DWTD4.Game.Inst.CurrentPencilPrefab);
+        DrawingManager.Inst.PencilInstance.SetUi(false);
+        DrawingManager.Inst.SpawnPencil(Game.Inst.CurrentPencilPrefab);
     }
 
     void UpdatePencil()
     {
+        // The pencil drawing the previews renders in the menu, and goes back to the pool as it was.
         Pencil pencil = SelectedPencil;
+        DrawingManager.Inst.PencilInstance.SetUi(false);
         DrawingManager.Inst.SpawnPencil(pencil);
+        DrawingManager.Inst.PencilInstance.SetUi(true);
         DrawingManager.Inst.DestroyLines();
 
         nameText.SetCSVLineNo((int)pencil.nameId);
         pencilImage.sprite = pencil.menuSprite;
 
-        bool current = pencil.nameId == DWTD4.Game.Inst.CurrentPencilId;
+        bool current = pencil.nameId == Game.Inst.CurrentPencilId;
         stateText.text = pencil.Unlocked ? (current ? "Selected" : "Owned")
             : pencil.free ? "Free"
             : pencil.adCost > 0 ? $"{pencil.AdsWatched}/{pencil.adCost}"
@@ -61,19 +65,18 @@ public class PNL_PencilSelect : MonoBehaviour
 
         buyButton.SetActive(!pencil.Unlocked && (pencil.free || pencil.coinCost > 0));
         adButton.SetActive(!pencil.Unlocked && pencil.adCost > 0);
-        iapButton.SetActive(!pencil.Unlocked && pencil.canIap);
         chooseButton.SetActive(pencil.Unlocked && !current);
     }
 
     public void BtnNext()
     {
-        selectedIndex = (selectedIndex + 1) % DWTD4.Game.Inst.Pencils.Count;
+        selectedIndex = (selectedIndex + 1) % Game.Inst.Pencils.Count;
         UpdatePencil();
     }
 
     public void BtnPrevious()
     {
-        selectedIndex = (selectedIndex + DWTD4.Game.Inst.Pencils.Count - 1) % DWTD4.Game.Inst.Pencils.Count;
+        selectedIndex = (selectedIndex + Game.Inst.Pencils.Count - 1) % Game.Inst.Pencils.Count;
         UpdatePencil();
     }
 
@@ -94,16 +97,9 @@ public class PNL_PencilSelect : MonoBehaviour
         });
     }
 
-    public void BtnIap()
-    {
-        SelectedPencil.IapPurchase();
-    }
-
     public void BtnChoose()
     {
-        if (!SelectedPencil.Unlocked)
-            return;
-        DWTD4.Game.Inst.CurrentPencilId = SelectedPencil.nameId;
+        Game.Inst.CurrentPencilId = SelectedPencil.nameId;
         UpdatePencil();
     }
 }

@@ -37,13 +37,19 @@ public class PNL_Scratchie : MonoBehaviour
     void OnEnable()
     {
         card = Pooling.Spawn(cardPrefab.gameObject, cardParent) as ScratchieDefinition;
-        card.scratchImage.sprite = Game.Inst.CurrentLevelSegment ? Game.Inst.CurrentLevelSegment.CharacterArt.eorScratchieSprite : null;
+        card.scratchImage.sprite = Game.Inst.CurrentLevelSegment.CharacterArt.eorScratchieSprite;
         card.Init(numElements, rewards);
+    }
+
+    // The card goes with the screen, whether it was revealed or left with the end of run.
+    void OnDisable()
+    {
+        Pooling.Recycle(card);
     }
 
     public void CheckAllRevealed()
     {
-        if (!card || !card.AllRevealed)
+        if (!card.AllRevealed)
             return;
 
         foreach (ScratchieObjectSpawner spawner in card.CurrentSpawners)
@@ -57,8 +63,6 @@ public class PNL_Scratchie : MonoBehaviour
 
         Game.ScratchieTicketCollected = false;
         PNL_HUD.Inst.scratchieDisplay.SetActive(false);
-        Pooling.Recycle(card);
-        card = null;
         PanelManager.Instance.DisableScreen(PanelID.Scratchie);
     }
 }

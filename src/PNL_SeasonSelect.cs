@@ -55,6 +55,7 @@ public class PNL_SeasonSelect : MonoBehaviour
     {
         Game.CurrentSeasonIndex = seasonIndex;
         Game.Inst.FindSeasonEntryPoint();
+        UiHookup<TextField.DataField, Text, string>.UpdateUiElement(TextField.DataField.TotalStars, $"{Game.CurrentTotalStars}/{Game.CurrentTotalPossibleStars}");
 
         if (Game.Inst.CurrentSeason.Unlocked)
             PanelManager.Instance.SwitchToScreen(PanelID.SeasonSelect, PanelID.SketchbookSelect);

@@ -31,8 +31,10 @@ public class PNL_SketchbookSelect : MonoBehaviour
             if (!exists)
                 continue;
 
+            // A locked sketchbook counts the season's stars toward its unlock, an open one its own.
             SketchbookDefinition sketchbook = Game.Inst.CurrentSketchbookDefinitions[i];
-            sketchbookStarTexts[i].text = $"{sketchbook.StarsEarned}/{sketchbook.starsRequired}";
+            sketchbookStarTexts[i].text = sketchbook.Unlocked ? $"{sketchbook.StarsEarned}/{sketchbook.levelSegments.Count * 3}"
+                : $"{Game.CurrentTotalStars}/{sketchbook.starsRequired}";
 
             if (sketchbook.Unlocked && !Game.Inst.GetSketchbookUnlockShown(Game.CurrentSeasonIndex, i))
             {
@@ -48,6 +50,8 @@ public class PNL_SketchbookSelect : MonoBehaviour
         if (!Game.Inst.CurrentSketchbookDefinitions[sketchbookIndex].Unlocked)
             return;
 
+        if (sketchbookIndex != Game.Inst.CurrentSketchbookIndex)
+            Game.Inst.CurrentLevelIndex = 0;
         Game.Inst.CurrentSketchbookIndex = sketchbookIndex;
         PanelManager.Instance.SwitchToScreen(PanelID.SketchbookSelect, PanelID.LevelSelect);
         PNL_LevelSelect.Inst.GoToNextIncomplete();

@@ -20,14 +20,14 @@ namespace Tests
             Assert.DoesNotContain("Star3=*", report);
             Assert.Equal(100, Game.TotalCoins);
 
-            game.Do("click Levels", "click LevelButton 1", "wait 1");
+            game.Do("key Escape", "click LevelButton 1", "wait 1");
             Assert.Contains("Coins=100", Finish(game));
             Assert.Equal(200, Game.TotalCoins);
 
-            game.Do("click Levels", "click LevelButton 1", "wait 1");
+            game.Do("key Escape", "click LevelButton 1", "wait 1");
             Assert.Contains("Coins=0", Finish(game, "draw -6 -3.5 3.5 -3.5"));
             Assert.Equal(3, Game.Inst.GetStarRating(0, 0, 0));
-            Assert.Contains("StarCount=3/27", game.Do("click Levels"));
+            Assert.Contains("StarCount=3/27", game.Do("key Escape"));
         }
 
         [Fact]

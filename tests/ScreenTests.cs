@@ -55,12 +55,23 @@ namespace Tests
             var game = World.InLevel(World.Rated(7));
             game.Do("click Restart", "click Back");
             Assert.Contains("SketchbookUnlocked=", game.Report());
-            Assert.Contains("Sketchbook1Stars=21/0, Sketchbook2Stars=0/15", game.Report());
+            Assert.Contains("Sketchbook1Stars=21/21, Sketchbook2Stars=0/6", game.Report());
             game.Do("click Back");
             Assert.Contains("Season1Stars=21/27, Season2Stars=0/6, Season2Lock=locked", game.Report());
             game.Do("click Season 1");
             Assert.DoesNotContain("SketchbookUnlocked=", game.Report());
             Assert.Contains("LevelLabel=Level 8", game.Do("click Sketchbook 2", "click LevelButton 1"));
+
+            game = World.InLevel(("StarRating_0_0_0", 3));
+            Assert.Contains("Sketchbook1Stars=3/21, Sketchbook2Stars=3/15", game.Do("click Restart", "click Back"));
+
+            game = World.InLevel(("SeasonUnlocked_1", 1), ("SketchbookUnlocked_0_1", 1), ("StarRating_0_0_0", 3), ("StarRating_0_0_1", 3));
+            game.Do("click Restart", "click Back", "click Sketchbook 2", "click Back", "click Back", "click Back");
+            Assert.Contains("LevelLabel=Level 8", game.Do("click TapToPlay"));
+            game.Do("wait 1", "click Restart", "click Back", "click Back", "click Season 2");
+            Assert.Contains("StarCount=0/6", game.Report());
+            Assert.Contains("buttons: Sketchbook Pencils Back", game.Report());
+            World.NoErrors();
         }
 
         [Fact]
@@ -80,13 +91,15 @@ namespace Tests
         public void NavButtonsAndBackFollowTheScreens()
         {
             var game = World.Start();
-            Assert.Contains("buttons: TapToPlay Pencils SettingsButton", game.Report());
+            Assert.Contains("buttons: TapToPlay Pencils\n", game.Report());
             Assert.Contains("screens: PencilSelect Nav", game.Do("click Pencils"));
             Assert.Contains("buttons: Next Previous Back", game.Report());
             Assert.Contains("screens: MainMenu", game.Do("click Back"));
             game.Do("click TapToPlay", "wait 1", "click Restart", "click Back", "click Back", "click SettingsButton");
             Assert.Contains("screens: Settings SeasonSelect", game.Report());
+            Assert.Contains("SeasonAnim:stopped", game.Report());
             Assert.Contains("screens: SeasonSelect Nav", game.Do("click Back"));
+            Assert.DoesNotContain("SeasonAnim:stopped", game.Report());
             Assert.Contains("screens: MainMenu", game.Do("click Back"));
         }
 

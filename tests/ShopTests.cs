@@ -53,9 +53,11 @@ namespace Tests
             Assert.Contains("PencilState=1000", game.Report());
             Assert.Equal(50, Game.TotalCoins);
             game.Do("click Previous", "click Previous", "draw -2 0 2 0");
+            Assert.Equal(LayerMask.NameToLayer("UI"), DrawingManager.Inst.PencilInstance.gameObject.layer);
             Assert.Contains("Sparks", DrawingManager.Inst.LineInstances[0].GetComponentsInChildren<ParticleSystem>().Select(p => p.name));
             game.Do("click Back");
-            Assert.True(DrawingManager.Inst.PencilInstance.name.StartsWith("Red_Pencil"));
+            Assert.StartsWith("Red_Pencil", DrawingManager.Inst.PencilInstance.name);
+            Assert.Equal(0, DrawingManager.Inst.PencilInstance.gameObject.layer);
             game.Quit();
 
             game = World.Start(prefs);
@@ -91,6 +93,7 @@ namespace Tests
             int won = int.Parse(report.Split("CoinsWon=")[1].Split(',', '\n')[0]);
             Assert.Contains(won, new[] { 400, 600, 1000 });
             Assert.False(PNL_EOR.Inst.jackpotButton.activeSelf);
+            Assert.Contains("JackpotCharacter:Excited", game.Do("wait 2.1"));
             Assert.Contains("screens: EOR", game.Do("click Close"));
             Assert.Equal(won, Game.TotalCoins);
         }
@@ -122,6 +125,11 @@ namespace Tests
             Assert.Equal(10 + 200 + 150, Game.TotalCoins);
             Assert.Equal(1, Game.HintsAvailable);
             Assert.False(Game.ScratchieTicketCollected);
+
+            game = World.InLevel(World.Rated(5).Concat(new (string, object)[] { ("ScratchieProgress", 3) }).ToArray());
+            game.Do("enter ScratchTicket Player", "draw -2 -3.5 2 -3.5", "frames 4", "enter Goal Player");
+            Assert.Contains("screens: LevelSelect Nav Currency\n", game.Do("key Escape"));
+            Assert.True(Game.ScratchieTicketCollected);
         }
     }
 }

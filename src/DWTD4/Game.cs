@@ -90,7 +90,7 @@ namespace DWTD4 {
 			}
 		}
 		public int CurrentSketchbookStartLevel { get; private set; }
-		public int CurrentLevelIndex { get; private set; }
+		public int CurrentLevelIndex { get; internal set; }
 		/// <summary>
 		/// Index across the whole game. It adds the season offset, the sketchbook offset within the
 		/// season and the level within the sketchbook.

@@ -1,6 +1,8 @@
 // Stand-in for Unity's rendering and animation components: data holders with no drawing. Animator
-// records the states played; clip lengths are set by the scene.
+// records the states played and sends their animation events; clip lengths, trigger transitions and
+// events are set by the scene.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -150,8 +152,13 @@ namespace UnityEngine
     {
         /// <summary>Clip length in seconds per state, as the controller the scene sets holds them.</summary>
         public Dictionary<string, float> clipLengths = new Dictionary<string, float>();
+        /// <summary>The state each trigger leads to, as the controller's transitions hold them.</summary>
+        public Dictionary<string, string> triggerStates = new Dictionary<string, string>();
+        /// <summary>Animation events: a method sent to this object's scripts at a time into a state.</summary>
+        public List<(string state, float time, string method)> events = new List<(string, float, string)>();
         public string CurrentState { get; private set; } = "";
         public readonly List<string> Triggers = new List<string>();
+        int plays;
 
         public void Play(string stateName, int layer = -1, float normalizedTime = 0)
         {
@@ -161,8 +168,25 @@ namespace UnityEngine
                 return;
             }
             CurrentState = stateName;
+            plays++;
+            foreach (var e in events)
+                if (e.state == stateName)
+                    foreach (var mb in GetComponents<MonoBehaviour>())
+                        mb.StartCoroutine(SendEvent(mb, e.time, e.method, plays));
         }
-        public void SetTrigger(string name) => Triggers.Add(name);
+
+        IEnumerator SendEvent(MonoBehaviour receiver, float time, string method, int play)
+        {
+            yield return new WaitForSeconds(time);
+            // A state played again or another state since then cancels the event.
+            if (play == plays) Host.Call(receiver, method);
+        }
+
+        public void SetTrigger(string name)
+        {
+            Triggers.Add(name);
+            if (triggerStates.TryGetValue(name, out var state)) Play(state);
+        }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             new AnimatorStateInfo { length = clipLengths.TryGetValue(CurrentState, out var l) ? l : 1 };
     }
