@@ -30,19 +30,9 @@ namespace Example
 
         public static T Add<T>(this GameObject g) where T : Component => g.AddComponent<T>();
 
-        /// <summary>Sets a field (public or serialized private) or property by name, as the inspector does.</summary>
-        public static T Set<T>(this T target, string member, object value)
-        {
-            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(member, all | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return target; }
-                var p = t.GetProperty(member, all | BindingFlags.DeclaredOnly);
-                if (p != null && p.CanWrite) { p.SetValue(target, value); return target; }
-            }
-            throw new MissingMemberException(target.GetType().Name, member);
-        }
+        /// <summary>Sets a field (public or serialized private) by name, as the inspector does.</summary>
+        public static void Set(this object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 
         public static Text Label(Transform parent, string name, string text = "")
         {

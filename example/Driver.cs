@@ -70,14 +70,14 @@ namespace Example
                     var (hitA, hitB) = (ColliderOf(Find(a[1])), ColliderOf(Find(a[2])));
                     var velocity = new Vector2(0, -(a.Length > 3 ? F(a[3]) : 1));
                     float impulse = a.Length > 4 ? F(a[4]) : 1;
-                    Send(hitA.gameObject, "OnCollisionEnter2D", new Collision2D(hitB, hitA, velocity, impulse, Vector2.up));
-                    Send(hitB.gameObject, "OnCollisionEnter2D", new Collision2D(hitA, hitB, -velocity, impulse, Vector2.down));
+                    Send(hitA.gameObject, "OnCollisionEnter2D", new Collision2D(hitB, velocity, impulse, Vector2.up));
+                    Send(hitB.gameObject, "OnCollisionEnter2D", new Collision2D(hitA, -velocity, impulse, Vector2.down));
                     Host.Step(1);
                     break;
                 case "leave":
                     var (leaveA, leaveB) = (ColliderOf(Find(a[1])), ColliderOf(Find(a[2])));
-                    Send(leaveA.gameObject, "OnCollisionExit2D", new Collision2D(leaveB, leaveA, Vector2.zero, 0, Vector2.up));
-                    Send(leaveB.gameObject, "OnCollisionExit2D", new Collision2D(leaveA, leaveB, Vector2.zero, 0, Vector2.down));
+                    Send(leaveA.gameObject, "OnCollisionExit2D", new Collision2D(leaveB, Vector2.zero, 0, Vector2.up));
+                    Send(leaveB.gameObject, "OnCollisionExit2D", new Collision2D(leaveA, Vector2.zero, 0, Vector2.down));
                     Host.Step(1);
                     break;
                 case "enter":

@@ -71,9 +71,6 @@ public class DrawingManager : MonoBehaviour
 
     void Update()
     {
-        if (!CanDraw)
-            return;
-
         Vector3 point = MainCam.Inst.cam.ScreenToWorldPoint(Input.mousePosition).SetZ(0);
         if (Input.GetMouseButtonDown(0))
             Press(point);
@@ -90,7 +87,7 @@ public class DrawingManager : MonoBehaviour
         foreach (Undrawable undrawable in Game.Inst.CurrentLevelSegment.undrawables)
         {
             Collider2D area = undrawable.GetComponent<Collider2D>();
-            if (area && area.OverlapPoint(point))
+            if (area.OverlapPoint(point))
                 return true;
         }
         return false;
@@ -115,7 +112,7 @@ public class DrawingManager : MonoBehaviour
         PencilInstance.transform.position = point;
         PencilInstance.Enable();
 
-        if (!InPreviewMode && ballPrefab)
+        if (!InPreviewMode)
         {
             currentBall = Pooling.Spawn(ballPrefab.gameObject, null, point) as DrawnBall;
             currentBall.rigidbody.simulated = false;

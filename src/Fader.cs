@@ -12,8 +12,6 @@ public class Fader : MonoBehaviour
     public Image image;
     public float darkenAlpha = 0.6f;
 
-    bool fading;
-
     void Awake()
     {
         Inst = this;
@@ -34,12 +32,10 @@ public class Fader : MonoBehaviour
     {
         gameObject.SetActive(true);
         StopAllCoroutines();
-        fading = true;
 
         StartCoroutine(EdUtils.TimerLoop(time / 2, SetAlpha, () => {
             atDark?.Invoke();
             StartCoroutine(EdUtils.TimerLoop(time / 2, t => SetAlpha(1 - t), () => {
-                fading = false;
                 atEnd?.Invoke();
                 gameObject.SetActive(false);
             }));
@@ -53,7 +49,7 @@ public class Fader : MonoBehaviour
             gameObject.SetActive(true);
             SetAlpha(darkenAlpha);
         }
-        else if (!fading)
+        else
         {
             SetAlpha(0);
             gameObject.SetActive(false);

@@ -79,8 +79,6 @@ public class PanelManager : MonoBehaviour
 
     public void NavigateBack()
     {
-        if (history.Count < 2)
-            return;
         PanelID top = history[history.Count - 1];
         history.RemoveAt(history.Count - 1);
         Screen(top).SetActive(false);

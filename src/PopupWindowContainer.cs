@@ -38,8 +38,7 @@ public class PopupWindowContainer : MonoBehaviour
 
     public void PopupCancelled()
     {
-        if (current.HasValue)
-            popups[(int)current.Value].SetActive(false);
+        popups[(int)current.Value].SetActive(false);
         current = null;
 
         if (queue.Count > 0)

@@ -31,8 +31,7 @@ public class ScratchieObjectSpawner : MonoBehaviour
 
     public void RecycleObject()
     {
-        if (SpawnInstance)
-            Pooling.Recycle(SpawnInstance);
+        Pooling.Recycle(SpawnInstance);
         SpawnInstance = null;
     }
 }

@@ -6,7 +6,6 @@ namespace DWTD4 {
 		public static readonly Vector3 Vector3Up = Vector3.up;
 
 		public static T Last<T>(this IList<T> list) => list[list.Count - 1];
-		public static T SecondLast<T>(this IList<T> list) => list[list.Count - 2];
 
 		public static Vector3 AddX(this Vector3 v, float x) => new Vector3(v.x + x, v.y, v.z);
 		public static Vector2 InvertX(this Vector2 v) => new Vector2(-v.x, v.y);

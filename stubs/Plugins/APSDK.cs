@@ -13,7 +13,6 @@ namespace ElvoTro
 
         static HashSet<string> loadedInterstitials = new HashSet<string>();
         static bool approveNextPayment;
-        public static string AppInfo { get; private set; }
 
         public static event Action<string> splashPresentSuccess, splashADClick, splashADDismiss;
         public static event Action<string, string> splashPresentFail;
@@ -27,7 +26,7 @@ namespace ElvoTro
         public static event Action<string, string, int, string> PayFailed;
         public static event Action<string> CheckOrderFailed, CheckResultOrderCompleted, CheckResultOrderNotCompleted, CheckResultOrderCompletedAndHasAlreadyCheckedBefore;
 
-        public static void init(string appInfo) => AppInfo = appInfo;
+        public static void init(string appInfo) { }
 
         public static bool isInterstitialAvaliable(string slotId) => loadedInterstitials.Contains(slotId);
         public static void loadInterstitial(string slotId)

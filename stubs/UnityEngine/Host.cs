@@ -205,7 +205,6 @@ namespace UnityEngine
                 if (y is IEnumerator nested) { c.stack.Push(nested); continue; }
                 c.wait = y;
                 if (y is WaitForSeconds w) c.until = Time.time + w.seconds;
-                if (y is WaitForSecondsRealtime r) c.until = Time.unscaledTime + r.seconds;
                 return;
             }
         }
@@ -223,10 +222,8 @@ namespace UnityEngine
             {
                 case null: return true;
                 case WaitForSeconds _: return Time.time >= c.until;
-                case WaitForSecondsRealtime _: return Time.unscaledTime >= c.until;
                 case Coroutine other: return other.done;
                 case WaitForFixedUpdate _: return false;
-                case WaitForEndOfFrame _: return false;
                 default: return true;
             }
         }
@@ -270,8 +267,6 @@ namespace UnityEngine
             RunStarts();
             foreach (var mb in Live()) if (mb.started && mb.isActiveAndEnabled) Call(mb, "Update");
             Resume(ReadyAfterUpdate);
-            foreach (var mb in Live()) if (mb.started && mb.isActiveAndEnabled) Call(mb, "LateUpdate");
-            Resume(c => c.wait is WaitForEndOfFrame);
             ProcessDestroys();
             Input.EndFrame();
         }

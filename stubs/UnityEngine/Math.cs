@@ -75,7 +75,6 @@ namespace UnityEngine
         public override int GetHashCode() => x.GetHashCode() ^ y.GetHashCode() << 2 ^ z.GetHashCode() >> 2;
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static Vector3 Project(Vector3 v, Vector3 onNormal)
@@ -258,14 +257,17 @@ namespace UnityEngine
         public Keyframe[] keys;
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
         public static AnimationCurve Linear(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
-        public float Evaluate(float t)
+        public float Evaluate(float t) => Interpolate(t, keys?.Length ?? 0, i => keys[i].time, i => keys[i].value, Mathf.Lerp, 0f);
+
+        /// <summary>Linear between the keys around t, held at the first and last key; none when there are no keys.</summary>
+        internal static T Interpolate<T>(float t, int count, Func<int, float> time, Func<int, T> value, Func<T, T, float, T> lerp, T none)
         {
-            if (keys == null || keys.Length == 0) return 0;
-            if (t <= keys[0].time) return keys[0].value;
-            for (int i = 1; i < keys.Length; i++)
-                if (t <= keys[i].time)
-                    return Mathf.Lerp(keys[i - 1].value, keys[i].value, Mathf.InverseLerp(keys[i - 1].time, keys[i].time, t));
-            return keys[keys.Length - 1].value;
+            if (count == 0) return none;
+            if (t <= time(0)) return value(0);
+            for (int i = 1; i < count; i++)
+                if (t <= time(i))
+                    return lerp(value(i - 1), value(i), Mathf.InverseLerp(time(i - 1), time(i), t));
+            return value(count - 1);
         }
     }
 
@@ -280,15 +282,8 @@ namespace UnityEngine
     public class Gradient
     {
         public GradientColorKey[] colorKeys = new GradientColorKey[0];
-        public Color Evaluate(float t)
-        {
-            if (colorKeys.Length == 0) return Color.white;
-            if (t <= colorKeys[0].time) return colorKeys[0].color;
-            for (int i = 1; i < colorKeys.Length; i++)
-                if (t <= colorKeys[i].time)
-                    return Color.Lerp(colorKeys[i - 1].color, colorKeys[i].color, Mathf.InverseLerp(colorKeys[i - 1].time, colorKeys[i].time, t));
-            return colorKeys[colorKeys.Length - 1].color;
-        }
+        public Color Evaluate(float t) =>
+            AnimationCurve.Interpolate(t, colorKeys.Length, i => colorKeys[i].time, i => colorKeys[i].color, Color.Lerp, Color.white);
     }
 
     [Serializable]

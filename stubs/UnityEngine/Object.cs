@@ -27,7 +27,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o) => !IsNull(o);
         public override bool Equals(object o) => o is Object ob ? this == ob : o == null && IsNull(this);
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
-        public int GetInstanceID() => RuntimeHelpers.GetHashCode(this);
         public override string ToString() => name;
 
         public static T Instantiate<T>(T original) where T : Object => (T)Host.Instantiate(original, null);
@@ -113,12 +112,6 @@ namespace UnityEngine
             }
             return default;
         }
-
-        public void SendMessage(string methodName, object value = null)
-        {
-            foreach (var mb in components.OfType<MonoBehaviour>().ToArray())
-                Host.Call(mb, methodName, value == null ? null : new[] { value });
-        }
     }
 
     public class Component : Object
@@ -134,7 +127,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-        public void SendMessage(string methodName, object value = null) => go.SendMessage(methodName, value);
     }
 
     public class Transform : Component
@@ -170,7 +162,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => lp; set => lp = value; }
         public Quaternion localRotation { get => lr; set => lr = value; }
         public Vector3 localScale { get => ls; set => ls = value; }
-        public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
         public Vector3 position
         {
             get => parentTr == null ? lp : parentTr.TransformPoint(lp);
@@ -225,10 +216,7 @@ namespace UnityEngine
         public void StopAllCoroutines() => Host.StopCoroutines(c => c.owner == this);
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
-    }
+    public class ScriptableObject : Object { }
 
     public class TextAsset : Object
     {
@@ -251,13 +239,7 @@ namespace UnityEngine
         internal float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForSecondsRealtime : YieldInstruction
-    {
-        internal float seconds;
-        public WaitForSecondsRealtime(float time) { seconds = time; }
-    }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }

@@ -16,10 +16,7 @@ namespace UnityEngine
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
     }
 
-    public class PhysicsMaterial2D : Object
-    {
-        public float friction = 0.4f, bounciness;
-    }
+    public class PhysicsMaterial2D : Object { }
 
     public class Rigidbody2D : Component
     {
@@ -95,7 +92,7 @@ namespace UnityEngine
                 Vector2 normal = overlapY <= overlapX
                     ? new Vector2(0, b.center.y >= o.center.y ? 1 : -1)
                     : new Vector2(b.center.x >= o.center.x ? 1 : -1, 0);
-                results[n++] = new ContactPoint2D { collider = c, otherCollider = this, normal = normal, point = b.center };
+                results[n++] = new ContactPoint2D { normal = normal };
             }
             return n;
         }
@@ -169,32 +166,28 @@ namespace UnityEngine
     {
         public Collider2D collider;
         public Vector2 point, normal;
-        public float distance, fraction;
+        public float distance;
         public Rigidbody2D rigidbody => collider ? collider.attachedRigidbody : null;
-        public Transform transform => collider ? collider.transform : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider;
     }
 
     public struct ContactPoint2D
     {
-        public Vector2 point, normal, relativeVelocity;
+        public Vector2 normal, relativeVelocity;
         public float normalImpulse;
-        public Collider2D collider, otherCollider;
-        public Rigidbody2D rigidbody => collider ? collider.attachedRigidbody : null;
     }
 
     /// <summary>Built by the host, which reports collisions in place of the physics engine.</summary>
     public class Collision2D
     {
-        public Collider2D collider, otherCollider;
+        public Collider2D collider;
         public ContactPoint2D[] contacts;
         public Vector2 relativeVelocity;
-        public Collision2D(Collider2D collider, Collider2D otherCollider, Vector2 relativeVelocity, float normalImpulse, Vector2 normal)
+        public Collision2D(Collider2D collider, Vector2 relativeVelocity, float normalImpulse, Vector2 normal)
         {
             this.collider = collider;
-            this.otherCollider = otherCollider;
             this.relativeVelocity = relativeVelocity;
-            contacts = new[] { new ContactPoint2D { collider = collider, otherCollider = otherCollider, relativeVelocity = relativeVelocity, normalImpulse = normalImpulse, normal = normal, point = otherCollider.bounds.center } };
+            contacts = new[] { new ContactPoint2D { relativeVelocity = relativeVelocity, normalImpulse = normalImpulse, normal = normal } };
         }
         public Rigidbody2D rigidbody => collider.attachedRigidbody;
         public GameObject gameObject => collider.gameObject;
@@ -240,7 +233,7 @@ namespace UnityEngine
                     }
                 }
                 if (best < float.MaxValue)
-                    yield return new RaycastHit2D { collider = c, point = origin + d * best, normal = normal, distance = best, fraction = float.IsInfinity(distance) ? 0 : best / distance };
+                    yield return new RaycastHit2D { collider = c, point = origin + d * best, normal = normal, distance = best };
             }
         }
 
@@ -260,7 +253,5 @@ namespace UnityEngine
             Raycast(start, end - start, (end - start).magnitude, layerMask);
         public static RaycastHit2D[] LinecastAll(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers) =>
             Hits(start, end - start, (end - start).magnitude, layerMask).OrderBy(h => h.distance).ToArray();
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) =>
-            All().FirstOrDefault(c => (layerMask & (1 << c.gameObject.layer)) != 0 && c.WorldShape().Length > 2 && Inside(c.WorldShape(), point));
     }
 }

@@ -25,18 +25,7 @@ namespace UnityEngine
     {
         public Vector3[] vertices = new Vector3[0];
         public int[] triangles = new int[0];
-        public Bounds bounds;
-        public void RecalculateBounds()
-        {
-            if (vertices.Length == 0) return;
-            Vector3 min = vertices[0], max = vertices[0];
-            foreach (var v in vertices)
-            {
-                min = new Vector3(Math.Min(min.x, v.x), Math.Min(min.y, v.y));
-                max = new Vector3(Math.Max(max.x, v.x), Math.Max(max.y, v.y));
-            }
-            bounds = new Bounds((min + max) / 2, max - min);
-        }
+        public void RecalculateBounds() { }
     }
 
     public class Renderer : Component
@@ -46,7 +35,6 @@ namespace UnityEngine
         [NonSerialized] Material instance;
         public string sortingLayerName = "Default";
         public int sortingOrder;
-        public virtual Bounds bounds => new Bounds(transform.position, transform.lossyScale);
         /// <summary>The renderer's own copy of its shared material, made on first use as in Unity.</summary>
         public Material material
         {
@@ -59,7 +47,7 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public override Bounds bounds => new Bounds(transform.position, sprite ? Vector3.Scale(sprite.bounds.size, transform.lossyScale) : Vector3.zero);
+        public Bounds bounds => new Bounds(transform.position, sprite ? Vector3.Scale(sprite.bounds.size, transform.lossyScale) : Vector3.zero);
     }
 
     public class MeshRenderer : Renderer { }
@@ -95,7 +83,6 @@ namespace UnityEngine
         Mesh shapeMesh;
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
 
         public EmissionModule emission => new EmissionModule(this);
         public ShapeModule shape => new ShapeModule(this);

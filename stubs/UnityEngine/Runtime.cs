@@ -138,12 +138,9 @@ namespace UnityEngine
 
         static void Set(string key, object v) => Values[key] = JsonSerializer.SerializeToElement(v);
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value);
         public static int GetInt(string key, int defaultValue = 0) =>
             Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? (int)v.GetDouble() : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) =>
-            Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? (float)v.GetDouble() : defaultValue;
         public static string GetString(string key, string defaultValue = "") =>
             Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
         public static bool HasKey(string key) => Values.ContainsKey(key);
