@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using DWTD4;
 using UnityEngine;
@@ -45,7 +44,7 @@ namespace Tests
             Game.Inst.ManuallyUnlockSeason(1);
             Assert.True(Game.Inst.seasonDefinitions[1].Unlocked);
 
-            World.Start(World.Prefs(World.Rated(7).Concat(new (string, object)[] { ("StarRating_0_1_0", 1), ("StarRating_0_1_1", 1) }).ToArray()));
+            World.Start(World.Prefs(World.Rated(7, 3, ("StarRating_0_1_0", 1), ("StarRating_0_1_1", 1))));
             Assert.True(Game.Inst.seasonDefinitions[0].sketchbookDefinitions[1].Unlocked);
             Assert.True(Game.Inst.seasonDefinitions[1].Unlocked);
             Assert.Equal(0, Game.CurrentSeasonIndex);

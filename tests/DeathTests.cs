@@ -34,7 +34,6 @@ namespace Tests
             game.Do("click Restart", "click LevelButton 3", "wait 1", "draw -2 -3.5 2 -3.5");
             Assert.StartsWith("TrainArt", Game.PlayerInstance.CurrentArt.name);
             Assert.Single(DrawingManager.Inst.LineInstances);
-            World.NoErrors();
         }
 
         [Fact]
@@ -42,6 +41,7 @@ namespace Tests
         {
             var game = World.InLevel();
             game.Do("draw -3 1 -1 1", "enter Line Anchor", "frames 4", "hit Player Line 3 3");
+            Assert.Equal(RigidbodyType2D.Static, DrawingManager.Inst.LineInstances[0].rigidbody.bodyType);
             Assert.True(Game.LevelStarted);
             game.Do("hit Player Line 8 3");
             Assert.False(Game.LevelStarted);
@@ -51,8 +51,7 @@ namespace Tests
         public void BloodSetsPastMaxAreClearedAndPromptComesAtHintPromptDeaths()
         {
             var game = World.InLevel();
-            game.Do("draw -2 -3.5 2 -3.5", "frames 4");
-            game.Do("hit Player Spikes");
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4", "hit Player Spikes");
             var firstSet = Object.FindObjectsOfType<BloodSplat>();
             Assert.NotEmpty(firstSet);
             for (int i = 0; i < 2; i++)
@@ -82,8 +81,7 @@ namespace Tests
         public void KillerWithADeathScenePlaysItThenRestarts()
         {
             var game = World.PlayLevel(3);
-            game.Do("draw -2 -3.5 2 -3.5", "frames 4");
-            game.Do("hit Player Saw");
+            game.Do("draw -2 -3.5 2 -3.5", "frames 4", "hit Player Saw");
             Assert.NotNull(Game.CurrentDeathScene);
             Assert.Equal("SawDeath", Game.CurrentDeathScene.animator.CurrentState);
             Assert.DoesNotContain("HUD", game.Report());

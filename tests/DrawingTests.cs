@@ -74,14 +74,6 @@ namespace Tests
         }
 
         [Fact]
-        public void LineTouchingAnAnchorIsPinned()
-        {
-            var game = World.InLevel();
-            game.Do("draw -3 1 -1 1", "enter Line Anchor");
-            Assert.Equal(RigidbodyType2D.Static, DrawingManager.Inst.LineInstances[0].rigidbody.bodyType);
-        }
-
-        [Fact]
         public void PressHeldInPlaceDrawsABallAndATapDrawsNothing()
         {
             var game = World.InLevel();

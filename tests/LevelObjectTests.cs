@@ -209,7 +209,7 @@ namespace Tests
             game.Do("move Player -8 3", "draw -7 -3 -6.5 -3", "wait 1.1", "hit Rocket FloorLeft");
             Assert.Null(Host.Find("Barrel"));
             game.Do("draw -2 -3.5 2 -3.5", "frames 4", "click Retry", "wait 1.5");
-            Assert.True(Example.Driver.Find("Barrel"));
+            Assert.True(Find("Barrel"));
         }
 
         [Fact]
@@ -239,13 +239,13 @@ namespace Tests
         {
             var game = World.PlayLevel(3);
             game.Do("move Player -8 3", "draw -2 -3.5 2 -3.5", "frames 3", "wait 1.2");
-            Assert.Equal("Fire", Example.Driver.Find("EventCannon").GetComponentInChildren<Animator>().CurrentState);
+            Assert.Equal("Fire", Find("EventCannon").GetComponentInChildren<Animator>().CurrentState);
             Assert.Single(Object.FindObjectsOfType<Projectile>());
             game.Do("wait 0.4");
             Assert.Equal(2, Object.FindObjectsOfType<Projectile>().Length);
             Assert.Null(Host.Find("Boulder"));
             game.Do("wait 0.5");
-            Assert.Equal(new Vector3(0, 4), Example.Driver.Find("Boulder").transform.position);
+            Assert.Equal(new Vector3(0, 4), Find("Boulder").transform.position);
 
             game = World.PlayLevel(5);
             Assert.Null(Host.Find("Sign"));

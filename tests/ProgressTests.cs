@@ -1,4 +1,3 @@
-using System.Linq;
 using DWTD4;
 using UnityEngine;
 using Xunit;
@@ -47,8 +46,7 @@ namespace Tests
         [Fact]
         public void AfterTheLastLevelSeasonSelectShows()
         {
-            var rated = World.Rated(7).Concat(new (string, object)[] { ("StarRating_0_1_0", 3), ("StarRating_0_1_1", 3), ("StarRating_1_0_0", 3) });
-            var game = World.InLevel(rated.ToArray());
+            var game = World.InLevel(World.Rated(7, 3, ("StarRating_0_1_0", 3), ("StarRating_0_1_1", 3), ("StarRating_1_0_0", 3)));
             Assert.Contains("Level 2", game.Report());
             Finish(game);
             Assert.True(Game.GameComplete);
@@ -59,8 +57,7 @@ namespace Tests
         [Fact]
         public void TapToPlayGoesToSeasonSelectWhenTheGameIsFinished()
         {
-            var rated = World.Rated(7).Concat(new (string, object)[] { ("StarRating_0_1_0", 3), ("StarRating_0_1_1", 3), ("StarRating_1_0_0", 3), ("StarRating_1_0_1", 3) });
-            var game = World.Start(World.Prefs(rated.ToArray()));
+            var game = World.Start(World.Prefs(World.Rated(7, 3, ("StarRating_0_1_0", 3), ("StarRating_0_1_1", 3), ("StarRating_1_0_0", 3), ("StarRating_1_0_1", 3))));
             Assert.Contains("screens: SeasonSelect", game.Do("click TapToPlay"));
         }
     }

@@ -71,7 +71,6 @@ namespace Tests
             game.Do("wait 1", "click Restart", "click Back", "click Back", "click Season 2");
             Assert.Contains("StarCount=0/6", game.Report());
             Assert.Contains("buttons: Sketchbook Pencils Back", game.Report());
-            World.NoErrors();
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Linq;
 using DWTD4;
 using ElvoTro;
@@ -58,7 +60,7 @@ namespace Tests
             Assert.True(rewarded);
             ValvalioHub.ShowBanner("banner", APSDK.BANNER_SIZE.BANNER_SIZE_320_50, 0, 0, () => bannerShown = true);
             Assert.True(bannerShown);
-            var states = new System.Collections.Generic.List<ValvalioHub.AdState>();
+            var states = new List<ValvalioHub.AdState>();
             ValvalioHub.ShowSplash("splash", states.Add);
             Assert.Equal(new[] { ValvalioHub.AdState.Presented, ValvalioHub.AdState.Closed }, states);
         }
@@ -71,7 +73,7 @@ namespace Tests
             ValvalioHub.Pay("season_2", () => paid = true, () => failed = true);
             Assert.False(paid);
             Assert.True(failed);
-            var checks = new System.Collections.Generic.List<ValvalioHub.CheckOrderState>();
+            var checks = new List<ValvalioHub.CheckOrderState>();
             ValvalioHub.CheckOrderCallback += checks.Add;
             ValvalioHub.CheckOrder();
             Assert.Equal(new[] { ValvalioHub.CheckOrderState.Failed, ValvalioHub.CheckOrderState.Failed }, checks);
@@ -85,7 +87,7 @@ namespace Tests
             var report = game.Do("screen 1080 1920");
             Assert.Contains("Current orientation: Portrait", report);
             var promo = UnityEngine.Object.FindObjectOfType<NativeCrossPromo>();
-            Assert.Equal(960 / 1080f, (float)typeof(NativeCrossPromo).GetField("x", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(promo), 3);
+            Assert.Equal(960 / 1080f, (float)typeof(NativeCrossPromo).GetField("x", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(promo), 3);
         }
 
         [Fact]

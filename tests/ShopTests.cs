@@ -2,7 +2,6 @@ using System.Linq;
 using DWTD4;
 using UnityEngine;
 using Xunit;
-using System.Collections.Generic;
 
 namespace Tests
 {
@@ -110,7 +109,7 @@ namespace Tests
         [Fact]
         public void TicketTakenInALevelGivesACardThatPaysWhenRevealed()
         {
-            var game = World.InLevel(World.Rated(5).Concat(new (string, object)[] { ("ScratchieProgress", 3), ("TotalCoins", 10) }).ToArray());
+            var game = World.InLevel(World.Rated(5, 3, ("ScratchieProgress", 3), ("TotalCoins", 10)));
             Assert.True(Example.Driver.Find("ScratchTicket"));
             var report = game.Do("enter ScratchTicket Player", "wait 0.5");
             Assert.Contains("ScratchTicketShown", string.Join(" ", Object.FindObjectsOfType<Transform>().Select(t => t.name)));
@@ -126,7 +125,7 @@ namespace Tests
             Assert.Equal(1, Game.HintsAvailable);
             Assert.False(Game.ScratchieTicketCollected);
 
-            game = World.InLevel(World.Rated(5).Concat(new (string, object)[] { ("ScratchieProgress", 3) }).ToArray());
+            game = World.InLevel(World.Rated(5, 3, ("ScratchieProgress", 3)));
             game.Do("enter ScratchTicket Player", "draw -2 -3.5 2 -3.5", "frames 4", "enter Goal Player");
             Assert.Contains("screens: LevelSelect Nav Currency\n", game.Do("key Escape"));
             Assert.True(Game.ScratchieTicketCollected);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -37,13 +38,13 @@ namespace Tests
             return path;
         }
 
-        /// <summary>Ratings for the first levels of season 0, sketchbook 0.</summary>
-        public static (string, object)[] Rated(int levels, int stars = 3) =>
-            Enumerable.Range(0, levels).Select(i => ($"StarRating_0_0_{i}", (object)stars)).ToArray();
+        /// <summary>Ratings for the first levels of season 0, sketchbook 0, and more saved values.</summary>
+        public static (string, object)[] Rated(int levels, int stars = 3, params (string, object)[] more) =>
+            Enumerable.Range(0, levels).Select(i => ($"StarRating_0_0_{i}", (object)stars)).Concat(more).ToArray();
 
         public static string NewPrefsPath() => Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".json");
 
-        static System.Collections.Generic.Dictionary<FieldInfo, object> initialValues;
+        static Dictionary<FieldInfo, object> initialValues;
 
         /// <summary>
         /// Fields go back to their values before the first game ran, with new empty collections.
@@ -51,7 +52,7 @@ namespace Tests
         static void ResetStatics(Type type)
         {
             if (type.Assembly != typeof(DWTD4.Game).Assembly && type.Assembly != typeof(AudioController).Assembly) return;
-            initialValues ??= new System.Collections.Generic.Dictionary<FieldInfo, object>();
+            initialValues ??= new Dictionary<FieldInfo, object>();
             foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 if (f.IsLiteral || f.IsInitOnly) continue;

@@ -182,16 +182,13 @@ namespace UnityEngine
     {
         public Collider2D collider;
         public ContactPoint2D[] contacts;
-        public Vector2 relativeVelocity;
         public Collision2D(Collider2D collider, Vector2 relativeVelocity, float normalImpulse, Vector2 normal)
         {
             this.collider = collider;
-            this.relativeVelocity = relativeVelocity;
             contacts = new[] { new ContactPoint2D { relativeVelocity = relativeVelocity, normalImpulse = normalImpulse, normal = normal } };
         }
         public Rigidbody2D rigidbody => collider.attachedRigidbody;
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
         public int contactCount => contacts.Length;
         public ContactPoint2D GetContact(int index) => contacts[index];
     }
