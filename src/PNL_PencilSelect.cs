@@ -47,7 +47,7 @@ public class PNL_PencilSelect : MonoBehaviour
 
     void UpdatePencil()
     {
-        // The pencil drawing the previews renders in the menu, and goes back to the pool as it was.
+        // The previewing pencil renders in the menu; pooled pencils go back as they were.
         Pencil pencil = SelectedPencil;
         DrawingManager.Inst.PencilInstance.SetUi(false);
         DrawingManager.Inst.SpawnPencil(pencil);

@@ -1,6 +1,6 @@
 // Stand-in for Unity's rendering and animation components: data holders with no drawing. Animator
-// records the states played and sends their animation events; clip lengths, trigger transitions and
-// events are set by the scene.
+// records the states played and sends their animation events; the scene sets clips, transitions and
+// events.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -165,7 +165,7 @@ namespace UnityEngine
         IEnumerator SendEvent(MonoBehaviour receiver, float time, string method, int play)
         {
             yield return new WaitForSeconds(time);
-            // A state played again or another state since then cancels the event.
+            // Another Play since then cancels the event.
             if (play == plays) Host.Call(receiver, method);
         }
 
