@@ -63,8 +63,12 @@ public class DrawingManager : MonoBehaviour
 
     public void SpawnPencil(Pencil prefab)
     {
+        // A pencil previewed in the menu goes back to the pool as a game pencil.
         if (PencilInstance)
+        {
+            PencilInstance.SetUi(false);
             Pooling.Recycle(PencilInstance);
+        }
         PencilInstance = Pooling.Spawn(prefab.gameObject) as Pencil;
         PencilInstance.Disable();
     }

@@ -41,15 +41,13 @@ public class PNL_PencilSelect : MonoBehaviour
         DrawingManager.Inst.DestroyLines();
         DrawingManager.InPreviewMode = false;
         DrawingManager.Inst.enabled = false;
-        DrawingManager.Inst.PencilInstance.SetUi(false);
         DrawingManager.Inst.SpawnPencil(Game.Inst.CurrentPencilPrefab);
     }
 
     void UpdatePencil()
     {
-        // The previewing pencil renders in the menu; pooled pencils go back as they were.
+        // The previewing pencil renders in the menu.
         Pencil pencil = SelectedPencil;
-        DrawingManager.Inst.PencilInstance.SetUi(false);
         DrawingManager.Inst.SpawnPencil(pencil);
         DrawingManager.Inst.PencilInstance.SetUi(true);
         DrawingManager.Inst.DestroyLines();
