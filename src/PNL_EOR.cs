@@ -60,8 +60,11 @@ public class PNL_EOR : MonoBehaviour
         jackpotButton.SetActive(coins > 0 && Game.TotalStars >= RemoteSync.JackpotStarsRequired);
         ToggleAnims(true);
 
-        AudioController.Play(art.winAudioId);
-        Pooling.Spawn(art.winAnim.gameObject, winAnimParent).Destroy(3);
+        if (won)
+        {
+            AudioController.Play(art.winAudioId);
+            Pooling.Spawn(art.winAnim.gameObject, winAnimParent).Destroy(3);
+        }
 
         if (Game.ScratchieTicketCollected)
             PanelManager.Instance.EnableScreen(PanelID.Scratchie);
