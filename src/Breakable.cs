@@ -32,7 +32,7 @@ public class Breakable : ResettableObject
                 {
                     if (destructionPfx)
                     {
-                        var td = Pooling.Spawn(destructionPfx.gameObject) as TimedDestroy;
+                        var td = Pooling.Spawn(destructionPfx.gameObject, null, transform.position) as TimedDestroy;
                         td.Destroy(3f);
                     }
                     gameObject.SetActive(false);

@@ -37,6 +37,7 @@ public class Cannon : ResettableObject {
 				projectileInstances[i].Recycle();
 			}
 		}
+		projectileInstances.Clear();
 	}
 
 	public void Fire() {
@@ -86,7 +87,7 @@ public class Cannon : ResettableObject {
 		// Editor preview of the flight path until detonation, stepped at the fixed timestep and
 		// bouncing off non-trigger colliders.
 		for (int i = 0; i < detonationDelay / Time.fixedDeltaTime; i++) {
-			velocity += Physics.gravity * projectilePrefab.rb.mass * Time.fixedDeltaTime;
+			velocity += Physics.gravity * projectilePrefab.rb.gravityScale * Time.fixedDeltaTime;
 			Vector3 newPos = velocity * Time.fixedDeltaTime;
 			RaycastHit2D raycastHit = Physics2D.Linecast(startPos, startPos + newPos, Physics2D.GetLayerCollisionMask(projectilePrefab.gameObject.layer));
 			if (raycastHit.collider && !raycastHit.collider.isTrigger) {

@@ -30,8 +30,8 @@ public class ChainSpawner : MonoBehaviour {
 			{
 				if (i < verts.Length - 2)
 				{
-					float bSideAngle = Vector2.Angle(verts[i + 1] - verts[i], verts[i + 2] - verts[i + 1]);
-					// Law of sines: the link is the side opposite the turn angle and the leftover
+					float bSideAngle = Vector2.Angle(verts[i] - verts[i + 1], verts[i + 2] - verts[i + 1]) * Mathf.Deg2Rad;
+					// Law of sines: the link is the side opposite the corner's angle and the leftover
 					// length is one side, giving the angle opposite the leftover.
 					float aSideAngle = Mathf.Asin((endToCover - lengthCount) * Mathf.Sin(bSideAngle) / spriteWidth);
 					float cSideAngle = Mathf.PI - bSideAngle - aSideAngle;

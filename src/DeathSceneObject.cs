@@ -10,8 +10,9 @@ public class DeathSceneObject : MonoBehaviour
     {
         Game.Inst.CurrentLevelSegment.gameObject.SetActive(false);
 
-        // Needs a live player instance; the cutscene trigger clears it afterward.
-        MainCam.Inst.cam.backgroundColor = Game.PlayerInstance.CurrentArt.eorBgColor;
+        // Takes the live player's colour; the cutscene trigger clears the player afterward.
+        if (Game.PlayerInstance)
+            MainCam.Inst.cam.backgroundColor = Game.PlayerInstance.CurrentArt.eorBgColor;
         
         var deathScene = Pooling.Spawn(deathCutscenePrefab.gameObject) as DeathCutscene;
         Game.CurrentDeathScene = deathScene;

@@ -11,8 +11,8 @@ using UnityEngine;
 public class DrawnLine : PooledObject
 {
     /// <summary>
-    /// Fixed capacity of the vertex buffer; the decal array is sized from it as MaxVerts /
-    /// decalInterval, so decalInterval must be non-zero when a decal prefab is set.
+    /// Fixed capacity of the vertex buffer; the decal array holds one slot per decalInterval
+    /// vertices of it, rounded up, so decalInterval must be non-zero when a decal prefab is set.
     /// </summary>
     public const int MaxVerts = 512;
 
@@ -113,7 +113,7 @@ public class DrawnLine : PooledObject
         // Allocated once and reused across recycles; RemoveDecals clears the slots instead of
         // reallocating.
         if (decalPrefab && this.decalInsts == null)
-            this.decalInsts = new LineDecal[MaxVerts / decalInterval];
+            this.decalInsts = new LineDecal[(MaxVerts + decalInterval - 1) / decalInterval];
 
         // Reset some local values
         LeadUsed = 0;
@@ -201,7 +201,7 @@ public class DrawnLine : PooledObject
             {
                 // Reflects the overshoot: at length 2 and position 2.1 this gives 1.9, and the
                 // direction flips.
-                pingPongDecalPos -= pingPongDecalPos - Length;
+                pingPongDecalPos -= 2 * (pingPongDecalPos - Length);
                 pingPongDecalMovingForward = false;
             }
             if (pingPongDecalPos < 0)
@@ -214,9 +214,8 @@ public class DrawnLine : PooledObject
             // Clamped to Count - 2 so verts[i + 1] stays in range when the position equals the
             // full length.
             var i = Mathf.Min((int)(pingPongDecalPos / subLength), verts.Count - 2);
-            // The remainder is in world units, not 0 to 1; it is passed to Lerp unchanged, which
-            // clamps it.
-            var pos = pingPongDecalPos % subLength;
+            // The remainder within the segment, as a fraction of it for Lerp.
+            var pos = pingPongDecalPos % subLength / subLength;
 
             pingPongDecalInst.transform.position = transform.rotation * (Vector3.Lerp(verts[i], verts[i + 1], pos).SetZ(-1)) + transform.position;
             pingPongDecalInst.transform.rotation = Quaternion.identity;
@@ -252,7 +251,7 @@ public class DrawnLine : PooledObject
                 lineRenderers[i].SetPosition(j, _verts[j].SetZ(0));
         }
 
-        // With dynamic mass, the per-vertex mass added in CalculatesPrevCenterOfMassAndMass is
+        // With dynamic mass, the per-vertex mass set in CalculatesPrevCenterOfMassAndMass is
         // scaled; otherwise the mass is a flat massScale.
         if (dynamicMass)
             rigidbody.mass *= massScale;
@@ -290,6 +289,9 @@ public class DrawnLine : PooledObject
         // shape changes.
         this.verts.CopyFrom(_verts);
 
+        if (respawnDecals && decalPrefab)
+            RemoveDecals();
+
         if (startDecalPrefab)
         {
             if (!startDecalInst)
@@ -310,9 +312,6 @@ public class DrawnLine : PooledObject
         }
         if (decalPrefab)
         {
-            if (respawnDecals)
-                RemoveDecals();
-
             // One decal per decalInterval vertices; for example, interval 8 and 20 vertices gives
             // slots 0, 1 and 2 at vertices 0, 8 and 16.
             for (int i = 0; i * decalInterval < _verts.Count; i++)
@@ -366,6 +365,7 @@ public class DrawnLine : PooledObject
     LineEffect endDecalInst;
     LineDecal[] decalInsts;
     LineEffect pingPongDecalInst;
+    Mesh particleMesh;
     float pingPongDecalPos;
     bool pingPongDecalMovingForward;
 
@@ -459,8 +459,10 @@ public class DrawnLine : PooledObject
                 triangles[i * 6 + 5] = colliderVerts.Length - 3 - i;
             }
 
-            // Setup the mesh for the particle system
-            Mesh mesh = new Mesh();
+            // Setup the mesh for the particle system; in play the one it replaces is destroyed
+            if (particleMesh && Application.isPlaying)
+                Destroy(particleMesh);
+            Mesh mesh = particleMesh = new Mesh();
             // The trailing duplicate point is dropped, because the triangles only reference the
             // first 2n points.
             Vector3[] meshVerts = new Vector3[colliderVerts.Length - 1];
@@ -528,7 +530,7 @@ public class DrawnLine : PooledObject
         }
 
         if (DrawingManager.Inst.dynamicMass && verts.Count > 2)
-            rigidbody.mass += verts.Count - 1;
+            rigidbody.mass = verts.Count - 1;
     }
 
     private void OnTriggerEnter2D (Collider2D collision)

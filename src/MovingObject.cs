@@ -54,7 +54,7 @@ public class MovingObject : ResettableObject
     {
         if (movementIe != null)
         {
-            StopCoroutine(movementIe);
+            segment.StopCoroutine(movementIe);
             movementIe = null;
         }
 
@@ -89,12 +89,12 @@ public class MovingObject : ResettableObject
     {
         if (movementIe != null)
         {
-            StopCoroutine(movementIe);
+            segment.StopCoroutine(movementIe);
             movementIe = null;
         }
 
-        // Run on the segment so it is not tied to this object's own coroutine list; StopCoroutine
-        // here only stops coroutines started by this object.
+        // Run on the segment so it is not tied to this object's own coroutine list; it is stopped
+        // there too, as StopCoroutine only stops coroutines started by the same object.
         segment.StartCoroutine(movementIe = MovementCr(currentPos, _backwards));
     }
 
@@ -107,11 +107,10 @@ public class MovingObject : ResettableObject
         {
             lastT = t;
 
-            // currentPos stores the curve output, yet Move feeds it back as the next start time,
-            // so the two match only for a linear curve.
-            Vector3 localPos = Vector3.Lerp(initPos, initPos + target, currentPos = travelCurve.Evaluate(t));
+            // currentPos stores the curve input, which Move feeds back as the next start time.
+            Vector3 localPos = Vector3.Lerp(initPos, initPos + target, travelCurve.Evaluate(currentPos = t));
             Quaternion localRot = Quaternion.Lerp(initRot, Quaternion.Euler(targetRotation),
-                                                  currentPos = travelCurve.Evaluate(t));
+                                                  travelCurve.Evaluate(t));
 
             if (interactionWithLine == InteractionWithLine.DontCross)
             {
@@ -159,12 +158,17 @@ public class MovingObject : ResettableObject
             {
                 // A full run restarts from zero; a run that ended early resumes from where it
                 // stopped.
-                StartCoroutine(movementIe = MovementCr(lastT >= 1f ? 0f : lastT, _backWards));
+                segment.StartCoroutine(movementIe = MovementCr(lastT >= 1f ? 0f : lastT, _backWards));
                 return;
             }
 
             IsMoving = false;
             LastMovedTime = Time.time;
+            if (!string.IsNullOrEmpty(sfxLoop) && audioPlaying)
+            {
+                AudioController.Stop(sfxLoop);
+                audioPlaying = false;
+            }
             if (_backWards)
             {
                 onCompleteMoveBack?.Invoke();
@@ -181,6 +185,7 @@ public class MovingObject : ResettableObject
         if (!string.IsNullOrEmpty(sfxLoop) && audioPlaying)
         {
             AudioController.Stop(sfxLoop);
+            audioPlaying = false;
         }
     }
 

@@ -134,6 +134,10 @@ public class PNL_LevelSelect : MonoBehaviour
             }
         }
 
+        // Buttons past the page size, left from a screen that showed more per page, are hidden.
+        for (int i = NumButtons; i < LevelButtonInstances.Count; i++)
+            LevelButtonInstances[i].gameObject.SetActive(false);
+
         leftButton.SetActive(currentPage > 0);
         rightButton.SetActive(currentPage < (numLevelsInSketchbook - 1) / NumButtons);
 

@@ -67,7 +67,7 @@ public class Player : PooledObject
 
         rb.velocity = Vector3.right * speed;
         // Lets the player reach full speed within a single physics step after a stop.
-        acceleration = speed / Time.deltaTime;
+        acceleration = speed / Time.fixedDeltaTime;
         initScaleX = transform.localScale.x;
     }
 

@@ -18,8 +18,12 @@ public class Rope : MonoBehaviour
 
     Vector2 prevStartVelocity;
     Vector2 prevEndVelocity;
+    // Kept with the object, so a later Awake (entering play after the editor ran one) reuses them.
+    [SerializeField, HideInInspector]
     LineRenderer lr;
+    [SerializeField, HideInInspector]
     LineRenderer lr1;
+    [SerializeField, HideInInspector]
     LineRenderer lr2;
     float prevStartSlack;
     float prevEndSlack;
@@ -38,11 +42,12 @@ public class Rope : MonoBehaviour
         }
 
         Vector2 anchor = Rotated(startJoint.anchor, startJoint.attachedRigidbody.rotation);
-        lr1 = AddLineRenderer(startJoint.gameObject, new Vector3[]
-        {
-            startJoint.attachedRigidbody.position + anchor,
-            startJoint.connectedAnchor
-        });
+        if (!lr1)
+            lr1 = AddLineRenderer(startJoint.gameObject, new Vector3[]
+            {
+                startJoint.attachedRigidbody.position + anchor,
+                startJoint.connectedAnchor
+            });
 
         // Slack is the joint's allowed distance minus the actual gap, for example distance 3 over
         // a 2.5 gap gives 0.5.
@@ -51,17 +56,19 @@ public class Rope : MonoBehaviour
         if (endJoint)
         {
             anchor = Rotated(endJoint.anchor, endJoint.attachedRigidbody.rotation);
-            lr = AddLineRenderer(gameObject, new Vector3[]
-            {
-                startJoint.connectedAnchor,
-                endJoint.connectedAnchor
-            });
+            if (!lr)
+                lr = AddLineRenderer(gameObject, new Vector3[]
+                {
+                    startJoint.connectedAnchor,
+                    endJoint.connectedAnchor
+                });
 
-            lr2 = AddLineRenderer(endJoint.gameObject, new Vector3[]
-            {
-                endJoint.attachedRigidbody.position + anchor,
-                endJoint.connectedAnchor
-            });
+            if (!lr2)
+                lr2 = AddLineRenderer(endJoint.gameObject, new Vector3[]
+                {
+                    endJoint.attachedRigidbody.position + anchor,
+                    endJoint.connectedAnchor
+                });
 
             prevEndSlack =
                 endJoint.distance - (endJoint.attachedRigidbody.position + anchor - ((Vector2) transform.position +
@@ -73,6 +80,10 @@ public class Rope : MonoBehaviour
 
     void Update()
     {
+        // Awake leaves a rope without a start joint in place in the editor.
+        if (!startJoint)
+            return;
+
         Vector2 anchor = Rotated(startJoint.anchor, startJoint.attachedRigidbody.rotation);
         float slack = startJoint.distance - (startJoint.attachedRigidbody.position + anchor - ((Vector2) transform.position + startJoint.connectedAnchor)).magnitude;
         // Slack is eased toward its new value each frame to hide jitter from the solver; 0.3 moves
@@ -109,12 +120,12 @@ public class Rope : MonoBehaviour
             return;
 
         Vector2 startJointAnchor = Rotated(startJoint.anchor, startJoint.attachedRigidbody.rotation);
-        Vector2 vecToStart = startJoint.attachedRigidbody.position + startJointAnchor - startJoint.connectedAnchor;
+        Vector2 vecToStart = startJoint.attachedRigidbody.position + startJointAnchor - ((Vector2) transform.position + startJoint.connectedAnchor);
         // Only the tension component along the rope counts toward the length balance.
         float startForceMag = Vector3.Project(startJoint.reactionForce, vecToStart).magnitude;
 
         Vector2 endJointAnchor = Rotated(endJoint.anchor, endJoint.attachedRigidbody.rotation);
-        Vector2 vecToEnd = endJoint.attachedRigidbody.position + endJointAnchor - endJoint.connectedAnchor;
+        Vector2 vecToEnd = endJoint.attachedRigidbody.position + endJointAnchor - ((Vector2) transform.position + endJoint.connectedAnchor);
         float endForceMag = Vector3.Project(endJoint.reactionForce, vecToEnd).magnitude;
 
         float forceDif = startForceMag - endForceMag;

@@ -349,7 +349,7 @@ public class ValvalioHub : MonoBehaviour
         OnInterstitialCallback = null;
         OnInterstitialCallback = (state) =>
         {
-            if (state == AdState.Closed && closeCb != null)
+            if ((state == AdState.Closed || state == AdState.PresentFailed) && closeCb != null)
             {
                 closeCb();
             }
@@ -384,7 +384,7 @@ public class ValvalioHub : MonoBehaviour
             {
                 rewardCb();
             }
-            else if (state == AdState.Closed && closeCb != null)
+            else if ((state == AdState.Closed || state == AdState.PresentFailed) && closeCb != null)
             {
                 closeCb();
             }
@@ -426,6 +426,7 @@ public class ValvalioHub : MonoBehaviour
     {
         if (_instance)
         {
+            Destroy(gameObject);
             return;
         }
 

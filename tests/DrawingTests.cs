@@ -1,3 +1,4 @@
+using System.Linq;
 using DWTD4;
 using UnityEngine;
 using Xunit;
@@ -10,14 +11,14 @@ namespace Tests
         public void StrokeSpendsLeadAndBuildsAPhysicalLine()
         {
             var game = World.InLevel();
-            var report = game.Do("draw -2 -3.5 3 -3.5");
+            var report = game.Do("draw -2 -3.5 0 -3.5 3 -3.5");
             var line = DrawingManager.Inst.LineInstances[0];
             Assert.Equal(5, line.LeadUsed, 2);
             Assert.Equal(7, Game.LeadLeft, 2);
             Assert.Equal(101 * 2 + 1, line.polygonCollider.points.Length);
             Assert.True(line.polygonCollider.enabled);
             Assert.Equal(RigidbodyType2D.Dynamic, line.rigidbody.bodyType);
-            Assert.True(line.rigidbody.mass > 0);
+            Assert.Equal(100 * DrawingManager.Inst.massScale, line.rigidbody.mass, 3);
             Assert.Equal(0.5f, line.rigidbody.centerOfMass.x, 1);
             Assert.Contains("Lead=0.58", report);
             Assert.Contains("Star3Marker:Off", report);
@@ -43,6 +44,12 @@ namespace Tests
             var sparks = line.particleSystems[0];
             Assert.True(sparks.isPlaying);
             Assert.Equal(20, sparks.emission.rateOverTime.constant, 1);
+
+            // A decal interval that does not divide the vertex capacity, on a preview stroke as long as a line can be.
+            game = World.Start();
+            Game.Inst.Pencils.First(p => p.nameId == LocIDs.Red_Pencil).linePrefab.decalInterval = 10;
+            game.Do("click Pencils", "click Next", "click Next", "draw -8 0 8 0 8 1 -8 1");
+            Assert.Equal(52, DrawingManager.Inst.LineInstances[0].GetComponentsInChildren<LineDecal>().Length);
         }
 
         [Fact]

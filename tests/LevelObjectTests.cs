@@ -18,6 +18,7 @@ namespace Tests
             Assert.True(Find("Crate"));
             game.Do("draw -7 -3 -6.5 -3", "frames 4", "hit Crate Grabber 1 0.5");
             Assert.Null(Host.Find("Crate"));
+            Assert.Contains(Object.FindObjectsOfType<TimedDestroy>(), effect => effect.transform.position == new Vector3(-2, -3));
             game.Do("hit Player Grabber", "wait 1.5");
             Assert.True(Find("Crate"));
         }
@@ -48,6 +49,13 @@ namespace Tests
             game.Do("move Boulder -3.5 -2", "move Player -5 -3", "wait 2");
             Assert.False(Game.LevelStarted);
             Assert.True(Get<Rigidbody2D>("Boulder").velocity.x > 0);
+
+            // Retried with a rocket in flight, the cannon detonates its next one though another cannon took the old one.
+            game = World.PlayLevel(3);
+            game.Do("move Player -8 3", "draw -2 -3.5 2 -3.5", "wait 1.2", "click Retry", "wait 1.5", "move Player -8 3", "draw -2 -3.5 2 -3.5", "frames 4");
+            Get<Cannon>("EventCannon").Fire();
+            game.Do("wait 2.2");
+            Assert.Null(Host.Find("Barrel"));
         }
 
         [Fact]
@@ -73,7 +81,12 @@ namespace Tests
             Assert.Equal(6, links.Length);
             Assert.Equal(Get<Rigidbody2D>("ChainStart"), links[0].hingeJoint.connectedBody);
             for (int i = 1; i < links.Length; i++)
+            {
                 Assert.Equal(links[i - 1].GetComponent<Rigidbody2D>(), links[i].hingeJoint.connectedBody);
+                // Links are half a unit long, the one bent round the corner too, so each ends where the next begins.
+                var end = links[i - 1].transform.position + links[i - 1].transform.right * 0.25f;
+                Assert.Equal(0, (end - (links[i].transform.position - links[i].transform.right * 0.25f)).magnitude, 2);
+            }
             Assert.Equal(links.Last().GetComponent<Rigidbody2D>(), Get<HingeJoint2D>("ChainEnd").connectedBody);
             Assert.All(links, l => Assert.False(l.GetComponent<Rigidbody2D>().simulated));
             game.Do("draw -7 -3 -6.5 -3", "frames 4");
@@ -135,6 +148,9 @@ namespace Tests
             Assert.Equal(-2, gate.position.y, 2);
             game.Do("move Player -8 3", "draw 0.6 -3.3 1.4 -3.3", "hit Button Line 1 2", "wait 1.6", "click Erase", "press 1 -3.3", "release 1 -3.3", "wait 1.1");
             Assert.Equal(-2, gate.position.y, 1);
+            // Pressed again on its way back down, the gate goes up and stays there.
+            game.Do("click Draw", "hit Button Player 1 2", "wait 1.1", "leave Button Player", "wait 0.8", "hit Button Player 1 2", "wait 1.5");
+            Assert.Equal(1, gate.position.y, 2);
         }
 
         [Fact]
@@ -182,6 +198,9 @@ namespace Tests
             end.reactionForce = new Vector2(0, 1000);
             game.Do("move RopeWeightA -1 2", "frames 1");
             Assert.Equal(3, start.distance, 3);
+            // Moved up one unit, the rope's anchors are four units above the weight, past its minimum.
+            game.Do("move Rope 0 1", "move RopeWeightA -1 1", "frames 1");
+            Assert.Equal(4, start.distance, 3);
         }
 
         [Fact]
