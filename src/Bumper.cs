@@ -15,7 +15,7 @@ public class Bumper : MonoBehaviour {
 	private void OnCollisionEnter2D(Collision2D collision) {
 		if(effectedTags.Contains(collision.gameObject.tag)) {
 			AudioController.Play("Train_SpringButton");
-			Quaternion bumperToWorld = Quaternion.FromToRotation(transform.up, Quaternion.identity * Extensions.Vector3Up);
+			Quaternion bumperToWorld = Quaternion.FromToRotation(transform.up, Quaternion.identity * Vector3.up);
 			Vector3 worldSpaceVelocity = bumperToWorld * collision.contacts[0].relativeVelocity;
 			worldSpaceVelocity.y = -worldSpaceVelocity.y;//reflect on bumper z plane
 			Vector3 newVelocity = Quaternion.Inverse(bumperToWorld) * worldSpaceVelocity * multiplier;

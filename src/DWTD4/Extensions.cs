@@ -3,8 +3,6 @@ using UnityEngine;
 
 namespace DWTD4 {
 	public static class Extensions {
-		public static readonly Vector3 Vector3Up = Vector3.up;
-
 		public static T Last<T>(this IList<T> list) => list[list.Count - 1];
 
 		public static Vector3 AddX(this Vector3 v, float x) => new Vector3(v.x + x, v.y, v.z);
