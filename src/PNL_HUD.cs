@@ -79,7 +79,7 @@ public class PNL_HUD : MonoBehaviour
     public void InitForLevel()
     {
         drawingBtnAnim.Play("PressedState", 0, 0);
-        levelText.SetCSVLineNo(137);
+        levelText.SetCSVLineNo((int)LocIDs.Level_Number);
         // The displayed number is 1-based and counts across sketchbooks: start level 10 plus index
         // 2 shows 13.
         levelText.SetSubstituteStrings(new string[1] { (Game.Inst.CurrentSketchbookStartLevel + Game.Inst.CurrentLevelIndex + 1).ToString() }, true);

@@ -642,7 +642,7 @@ namespace DWTD4 {
 					// Trigger EOR as failure
 					PanelManager.Instance.SwitchToScreen(PanelID.EOR, PanelID.LevelSelect);
 					PNL_EOR.Inst.RemoveCurrentLevel(true);
-				} else if (PNL_SeasonSelect.Inst && PNL_SeasonSelect.Inst.isActiveAndEnabled && !PanelManager.Instance.panels[3].isActiveAndEnabled || PNL_MainMenu.Inst && PNL_MainMenu.Inst.isActiveAndEnabled)
+				} else if (PNL_SeasonSelect.Inst && PNL_SeasonSelect.Inst.isActiveAndEnabled && !PanelManager.Instance.panels[(int)PanelID.Settings].isActiveAndEnabled || PNL_MainMenu.Inst && PNL_MainMenu.Inst.isActiveAndEnabled)
 					PanelManager.Instance.popupController.PopupOrQueue(PopupWindowContainer.PopupIDs.Quit);
 				else if (PNL_Nav.Inst && PNL_Nav.Inst.backButton.activeInHierarchy) {
 					PNL_Nav.Inst.BtnBack();
