@@ -50,7 +50,7 @@ public class Projectile : PooledObject
         {
             // Each ray takes a random angle inside its own equal slice of the circle, so coverage
             // stays even but varies between blasts.
-            Vector2 rayDir = Quaternion.Euler(0, 0, 360 * (Random.Range((float) i, i + 1f) / detonationCasts)) * (Vector3) Vector2.up;
+            Vector2 rayDir = Quaternion.Euler(0, 0, 360 * (Random.Range(i, i + 1f) / detonationCasts)) * Vector2.up;
             RaycastHit2D hit = Physics2D.Raycast(transform.position, rayDir, explosionRadius, detonationForceLayers);
             if (hit.rigidbody)
             {
