@@ -85,15 +85,15 @@ public class Pencil : PooledObject
 
         // The hint pencil hides itself while the live drawing pencil is shown, and shows itself
         // once that one is inactive or faded to zero alpha.
-        bool drawnLineEnabled = DrawingManager.Inst.PencilInstance && DrawingManager.Inst.PencilInstance.gameObject.activeSelf &&
-                                DrawingManager.Inst.PencilInstance.spriteRenderer.color.a > 0;
+        bool drawingPencilShown = DrawingManager.Inst.PencilInstance && DrawingManager.Inst.PencilInstance.gameObject.activeSelf &&
+                                  DrawingManager.Inst.PencilInstance.spriteRenderer.color.a > 0;
 
         if (isHintPencil && DrawingManager.Inst.PencilInstance 
-                         && drawnLineEnabled == spriteRenderer.enabled)
+                         && drawingPencilShown == spriteRenderer.enabled)
         {
             // Runs only while visibility disagrees with the live pencil, so enabled is written
             // only when it has to change.
-            spriteRenderer.enabled = !drawnLineEnabled;
+            spriteRenderer.enabled = !drawingPencilShown;
         }
     }
 

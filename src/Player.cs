@@ -123,22 +123,21 @@ public class Player : PooledObject
 
         int numContacts = collider.GetContacts(contacts);
 
-        bool onNonSteepSurface = false;
+        bool onTooSteepSurface = false;
 
         for (int i = 0; i < numContacts; i++)
         {
-            // Despite the flag's name, it is set when an upward-facing contact is steeper than
-            // maxIncline.
+            // Set when an upward-facing contact is steeper than maxIncline.
             if (contacts[i].normal.y > 0 &&
                 Vector3.Angle(contacts[i].normal, Vector3.up) > maxIncline)
             {
-                onNonSteepSurface = true;
+                onTooSteepSurface = true;
             }
         }
 
         // Movement keeps driving for tooSteepCooldown seconds after the slope turns too steep,
         // then stops adding speed.
-        if (!onNonSteepSurface)
+        if (!onTooSteepSurface)
         {
             lastNonSteepStep = Time.time;
         }

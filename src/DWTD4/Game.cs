@@ -679,13 +679,13 @@ namespace DWTD4 {
 
 			int current = 10;
 			while (current < limit) {
-				Fill1();
+				Fill();
 				current /= 2;
-				Fill1();
+				Fill();
 				current *= current;
 			}
 
-			void Fill1() {
+			void Fill() {
 				pL.SetCount(current);
 				for (int c = 0; c < pL.Count; c++) {
 					pL[c] = c;
@@ -703,13 +703,13 @@ namespace DWTD4 {
 
 			int current = 10;
 			while (current < limit) {
-				Fill1();
+				Fill();
 				current /= 2;
-				Fill1();
+				Fill();
 				current *= current;
 			}
 
-			void Fill1() {
+			void Fill() {
 				list.Clear();
 				for (int c = 0; c < current; c++) {
 					list.Add(c);
